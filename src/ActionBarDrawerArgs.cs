@@ -1,0 +1,4 @@
+namespace com.lorvetec.app
+{
+    public delegate void ActionBarDrawerChangedEventHandler(object s, ActionBarDrawerEventArgs e);
+}
