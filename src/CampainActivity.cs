@@ -5,7 +5,7 @@ using Android.Content.PM;
 using Android.OS;
 using Android.Webkit;
 using Android.Widget;
-using RightNowDigital.Core;
+using LorveTec.Core;
 
 namespace com.lorvetec.app
 {

@@ -57,7 +57,7 @@ namespace com.lorvetec.app
 
 		/// <summary>
 		/// Starts true so the first AppOpened call records an opening. AppOpened clears it, and
-		/// nothing in this class sets it back to true.
+		/// SessionEnd sets it back so the next AppOpened records a new session.
 		/// </summary>
 		private bool wasBackground = true;
 
@@ -133,10 +133,10 @@ namespace com.lorvetec.app
 		public async Task SessionEnd(Context context)
 		{
             // Example: 1 h 5 min 7.456 s formats as "01:05:07.45", because milliseconds divided by
-            // 10 gives hundredths. Hours is only the hours component, so whole days are not
-            // counted.
+            // 10 gives hundredths. Hours are the total hours, so whole days are counted too.
+            wasBackground = true;
             TimeSpan duration = DateTime.Now - sessionStart;
-            var minutesDurationString = string.Format("{0:00}:{1:00}:{2:00}.{3:00}", duration.Hours, duration.Minutes, duration.Seconds, duration.Milliseconds / 10);
+            var minutesDurationString = string.Format("{0:00}:{1:00}:{2:00}.{3:00}", (int)duration.TotalHours, duration.Minutes, duration.Seconds, duration.Milliseconds / 10);
 			// The formatted duration holds only digits, colons and a dot, so it needs no escaping.
 			string data = "{\"SessionDuration\": \"" + minutesDurationString + "\"}";
 
@@ -145,7 +145,7 @@ namespace com.lorvetec.app
             AppEventsLogger logger = AppEventsLogger.NewLogger(context);
             Bundle p = new Bundle();
             p.PutString(EventNameDuration, minutesDurationString);
-            logger.LogEvent(EventAppOpened, p);
+            logger.LogEvent(EventNameSessionEnded, p);
 
             var activity = (App)context;
             mTracker = activity.DefaultTracker;
@@ -170,7 +170,7 @@ namespace com.lorvetec.app
             AppEventsLogger logger = AppEventsLogger.NewLogger(context);
             Bundle p = new Bundle();
             p.PutString(MetaDataTimelineName, timelineOption);
-            logger.LogEvent(EventAppOpened, p);
+            logger.LogEvent(EventVisitedTimeline, p);
 
             // Going through ApplicationContext lets any Activity be passed in.
             var activity = (App)context.ApplicationContext;

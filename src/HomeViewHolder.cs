@@ -6,7 +6,7 @@ using Android.Widget;
 using Android.Views;
 using Android.Graphics;
 using Android.Runtime;
-using RightNowDigital.Core;
+using LorveTec.Core;
 
 namespace com.lorvetec.app
 {

@@ -4,7 +4,7 @@ using Android.App;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using RightNowDigital.Core;
+using LorveTec.Core;
 
 namespace com.lorvetec.app
 {

@@ -134,7 +134,7 @@ namespace com.lorvetec.app
 		private void LoadConfiguration()
 		{
 			string configXml;
-			using (StreamReader sr = new StreamReader(Resources.OpenRawResource(Resource.Raw.Config)))
+			using (StreamReader sr = new StreamReader(Resources.OpenRawResource(Resource.Raw.config)))
 			{
 				configXml = sr.ReadToEnd();
 			}

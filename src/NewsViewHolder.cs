@@ -4,7 +4,7 @@ using Android.Views;
 using Android.App;
 using Android.Graphics;
 using Android.Runtime;
-using RightNowDigital.Core;
+using LorveTec.Core;
 using System.Net;
 
 namespace com.lorvetec.app

@@ -11,9 +11,7 @@ namespace com.lorvetec.app
 	using Android.Views;
 	using Android.Widget;
 
-	using ModernHttpClient;
 	using LorveTec.Core;
-	using Xamarin.Android.Net;
 
 	[Activity(Label = "SettingActivity", Theme = "@style/Theme.Rightnow", ConfigurationChanges = ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Portrait)]
 	public class SettingActivity : ABActivity

@@ -1,8 +1,6 @@
-using Com.Parse;
 using HockeyApp.Android;
 using HockeyApp.Android.Metrics;
-using LorveTec.Core.Managers;
-using LorveTec.Core.Services;
+using LorveTec.Core;
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -145,7 +143,7 @@ namespace com.lorvetec.app
         protected override async void OnPause()
         {
             base.OnPause();
-            await ((App)Application).OnApplicationResume();
+            await ((App)Application).OnApplicationPause();
         }
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)

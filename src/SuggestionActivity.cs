@@ -1,6 +1,5 @@
 using System;
 
-using Clases;
 using Android.App;
 using Android.Content;
 using Android.OS;

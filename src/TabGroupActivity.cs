@@ -49,8 +49,6 @@ using LorveTec.Core;
 using System.Timers;
 using Android.Provider;
 
-using ModernHttpClient;
-
 namespace com.lorvetec.app
 {
     [Activity(Label = "", Theme = "@style/Theme.Rightnow", ConfigurationChanges = ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Portrait)]
@@ -112,8 +110,8 @@ namespace com.lorvetec.app
         public static Purchase purchase = null;
         public static DateTime trialExpiredDate;
         /// <summary>
-        /// Refreshed on every resume by checkFreeTrial; trialExpiredDate keeps its old value once
-        /// the trial has ended.
+        /// Refreshed on every resume by checkFreeTrial, with trialExpiredDate set to the stored
+        /// expiry whether or not the trial has ended.
         /// </summary>
         public static bool isFreeTrial = false;
 
@@ -345,11 +343,11 @@ namespace com.lorvetec.app
             // The expiry is stored as Unix seconds. A missing value defaults to 0, the epoch,
             // which lies in the past, so no trial is active.
             DateTime expiry_date = UnixTimeStampToDateTime(sharedPreferences.GetLong("free_trial_expiry_date", 0));
+            trialExpiredDate = expiry_date;
             // The comparison is inclusive, so the trial still counts at the exact expiry moment.
             if(DateTime.Now <= expiry_date)
             {
                 isFreeTrial = true;
-                trialExpiredDate = expiry_date;
             }
             else
             {

@@ -3,8 +3,8 @@
  * favourite. favoriteTeamId holds the chosen id, and favoriteTeamImageView holds the tag view
  * currently drawn as selected. This lets a click unmark the old row and mark the new one without
  * rebinding the list. Every change of choice is saved through Utils and to default shared
- * preferences under favorite_team and favorite_team_name. Rows are recycled through a ViewHolder
- * kept in the view's Tag.
+ * preferences under favorite_team_id and favorite_team_name. Rows are recycled through a
+ * ViewHolder kept in the view's Tag.
  */
 using System;
 using System.Collections.Generic;
@@ -179,7 +179,7 @@ namespace com.lorvetec.app
             Utils.SetFavoriteTeamId(id);
             Utils.SetFavoriteTeamName(item.name);
 
-            editor.PutString("favorite_team", id);
+            editor.PutString("favorite_team_id", id);
             editor.PutString("favorite_team_name", item.name);
 
             // Apply writes to disk asynchronously; the in-memory preferences update at once.

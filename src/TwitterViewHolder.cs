@@ -5,7 +5,7 @@ using Android.Graphics;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using RightNowDigital.Core;
+using LorveTec.Core;
 
 namespace com.lorvetec.app
 {

@@ -3,7 +3,7 @@ using Android.App;
 using Android.Graphics;
 using Android.Views;
 using Android.Widget;
-using RightNowDigital.Core;
+using LorveTec.Core;
 
 namespace com.lorvetec.app
 {

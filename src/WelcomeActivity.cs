@@ -23,7 +23,7 @@ namespace com.lorvetec.app
 			{
 				var intent = new Intent (this, typeof (LoginActivity));
 				intent.AddFlags(ActivityFlags.ClearTop);
-
+				StartActivity(intent);
 				Finish();
 			};
 		}

@@ -1,0 +1,10 @@
+using System;
+using Android.Views;
+
+namespace com.lorvetec.app
+{
+    public class ActionBarDrawerEventArgs : EventArgs
+    {
+        public View DrawerView { get; set; }
+    }
+}

@@ -1,0 +1,110 @@
+// Stand-in for Mono.Android's web views (Android.Webkit): a WebView records the page it loads and
+// prints it as one "WEB: url" line; nothing is fetched or rendered.
+using System.Collections.Generic;
+using Android.Content;
+using Android.Util;
+using Android.Views;
+using PhoneRuntime;
+
+namespace Android.Webkit
+{
+    public class WebSettings : Java.Lang.Object
+    {
+        public bool JavaScriptEnabled { get; set; }
+
+        public bool UseWideViewPort { get; set; }
+
+        public bool BuiltInZoomControls { get; set; }
+
+        public bool LoadWithOverviewMode { get; set; }
+    }
+
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual bool ShouldOverrideUrlLoading(WebView view, string url)
+        {
+            return false;
+        }
+    }
+
+    public class WebChromeClient : Java.Lang.Object
+    {
+        public virtual View VideoLoadingProgressView
+        {
+            get { return null; }
+        }
+
+        public virtual void OnShowCustomView(View view, ICustomViewCallback callback)
+        {
+        }
+
+        public virtual void OnHideCustomView()
+        {
+        }
+
+        public interface ICustomViewCallback
+        {
+            void OnCustomViewHidden();
+        }
+    }
+
+    public class WebView : ViewGroup
+    {
+        public WebView(Context context) : base(context)
+        {
+        }
+
+        public WebView(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+
+        public WebView(Context context, IAttributeSet attrs, int defStyle) : base(context, attrs, defStyle)
+        {
+        }
+
+        public WebSettings Settings { get; } = new WebSettings();
+
+        public string Url { get; private set; }
+
+        public virtual void SetWebViewClient(WebViewClient client)
+        {
+        }
+
+        public virtual void SetWebChromeClient(WebChromeClient client)
+        {
+        }
+
+        public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)
+        {
+        }
+
+        public virtual void LoadUrl(string url)
+        {
+            Url = url;
+            Phone.Print("WEB: " + url);
+        }
+
+        public virtual void LoadUrl(string url, IDictionary<string, string> additionalHttpHeaders)
+        {
+            LoadUrl(url);
+        }
+
+        public virtual void LoadData(string data, string mimeType, string encoding)
+        {
+            LoadUrl("data:" + mimeType);
+        }
+
+        public virtual void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
+        {
+            LoadUrl(baseUrl ?? "data:" + mimeType);
+        }
+
+        public void OnResume()
+        {
+        }
+
+        public void OnPause()
+        {
+        }
+    }
+}
