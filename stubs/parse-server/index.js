@@ -39,6 +39,7 @@ ParseServer.startApp({
   port: 1337,
   mountPath: '/parse',
   allowClientClassCreation: true,
+  logsFolder: process.env.PARSE_LOGS || require('path').join(__dirname, '..', '..', '.data', 'parse-logs'),
   analyticsAdapter,
   auth: { facebook: { module: facebookAuth } },
 }).then(() => console.log('parse-server running on http://127.0.0.1:1337/parse'), (e) => {
