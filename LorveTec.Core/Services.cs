@@ -116,6 +116,8 @@ namespace LorveTec.Core
         {
             string key = address + "\n" + apiKey + "\n" + userAgent;
             string json;
+            // A cached answer comes back later on the loop too, as a cache read does, never at once.
+            await Task.Yield();
             if (forceRefresh || !cache.TryGetValue(key, out json))
             {
                 json = await Send(new HttpRequestMessage(HttpMethod.Get, address), userAgent, "X-Api-Key", apiKey);

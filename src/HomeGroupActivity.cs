@@ -311,7 +311,7 @@ namespace com.lorvetec.app
 
         public void LoadHomeScreen()
         {
-            if (!_isLoadingFacebook && !_isLoadingGroup && !_isLoadingNews && !_isLoadingTweet && !_isLoadingVideo)
+            if (!_isLoadingFacebook && !_isLoadingGroup && !_isLoadingInstagram && !_isLoadingNews && !_isLoadingTweet && !_isLoadingVideo)
             {
                 TabGroupActivity.CloseProgressDialog();
 

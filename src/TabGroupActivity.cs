@@ -282,6 +282,7 @@ namespace com.lorvetec.app
                     TabGroupActivity.purchase = null;
                 }
             };
+            _serviceConnection.Connect();
 
             // Static events raised by the login and signup screens; the handlers close that
             // screen, rebuild both drawers and open settings.

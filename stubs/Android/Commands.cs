@@ -1,6 +1,7 @@
 // The phone's user side of the runtime: what the device's commands do on the UI loop (the screen
 // as text, taps, typing, list rows, scrolling, pull to refresh, tabs, swipes, the back and home
-// keys, dialogs and the network switch). stubs/Device reads the commands; see its Program.cs.
+// keys, dialogs, the network switch, a page's full-screen video). stubs/Device reads the commands;
+// see its Program.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -31,7 +32,7 @@ namespace PhoneRuntime
         {
             { "screen", 1 }, { "tap", 2 }, { "type", -2 }, { "item", 3 }, { "rowtap", 4 }, { "scroll", 3 },
             { "refresh", 2 }, { "tab", 2 }, { "swipe", 2 }, { "back", 1 }, { "dialog", -2 }, { "date", 2 },
-            { "online", 1 }, { "offline", 1 }, { "home", 1 }, { "resume", 1 }
+            { "online", 1 }, { "offline", 1 }, { "home", 1 }, { "resume", 1 }, { "video", 2 }
         };
 
         // A negative count is a least count: the last word runs to the end of the line.
@@ -62,6 +63,30 @@ namespace PhoneRuntime
                 case "offline": Online = false; break;
                 case "home": PressHome(); break;
                 case "resume": ResumeApp(); break;
+                case "video": Video(w[1] == "start"); break;
+            }
+        }
+
+        // The shown page asks for full-screen video, or the shown full-screen video plays to its end.
+        static void Video(bool start)
+        {
+            List<Activity> chain = Chain();
+            if (chain.Count == 0 || Blocked())
+            {
+                return;
+            }
+            var views = Shown(chain[0].Window.DecorView).Select(s => s.Item1).ToList();
+            if (start && views.OfType<WebView>().FirstOrDefault() is WebView web)
+            {
+                web.ShowVideo();
+            }
+            else if (!start && views.OfType<VideoView>().FirstOrDefault() is VideoView video)
+            {
+                video.Complete();
+            }
+            else
+            {
+                Print("ERROR: no " + (start ? "web page" : "video") + " on the screen");
             }
         }
 
@@ -148,6 +173,10 @@ namespace PhoneRuntime
             {
                 parts.Add("url=" + (web.Url ?? "-"));
             }
+            if (v.Selected)
+            {
+                parts.Add("selected");
+            }
             if (IdName(v) == null && (parts.Count == 0 || parts[0] == "\"\""))
             {
                 return null;
@@ -155,7 +184,7 @@ namespace PhoneRuntime
             return (IdName(v) ?? "-") + " " + v.GetType().Name + (parts.Count == 0 ? "" : " " + string.Join(" ", parts));
         }
 
-        // A row as one line of its shown views: id="text" or id=[image].
+        // A row as one line of its shown views: id="text" or id=[image] (with the height the app set).
         static string RowText(View row)
         {
             var parts = new List<string>();
@@ -169,7 +198,7 @@ namespace PhoneRuntime
                 }
                 else if (v is ImageView image && image.Shown != null)
                 {
-                    parts.Add(id + "=[" + image.Shown + "]");
+                    parts.Add(id + "=[" + image.Shown + "]" + (image.LayoutParameters?.Height > 0 ? " height=" + image.LayoutParameters.Height : ""));
                 }
             }
             return string.Join(" ", parts);

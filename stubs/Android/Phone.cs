@@ -173,6 +173,23 @@ namespace PhoneRuntime
         internal static bool Online { get; set; } = true;
         internal static bool Home { get; set; }
 
+        // Without network no HTTP call gets through, as on a phone: while offline every request
+        // is sent to a proxy no one listens on (127.0.0.1:9) and fails to connect.
+        sealed class NetworkSwitch : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+
+            public Uri GetProxy(Uri destination)
+            {
+                return new Uri("http://127.0.0.1:9/");
+            }
+
+            public bool IsBypassed(Uri host)
+            {
+                return Online;
+            }
+        }
+
         // Loads the app's manifest and resources, starts the UI loop and creates the app's
         // [Application] class (OnCreate), as Android does when the app's process starts.
         public static void Start(Assembly app, string dataDir)
@@ -190,6 +207,7 @@ namespace PhoneRuntime
             VersionCode = (int?)manifest.Attribute(android + "versionCode") ?? 0;
             Resources = new Resources(Path.Combine(folder, "Resources"), app.GetType(PackageName + ".Resource"));
             appTypes = app.GetTypes();
+            System.Net.Http.HttpClient.DefaultProxy = new NetworkSwitch();
             // An exception on another thread kills the app as well.
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => Crash((Exception)e.ExceptionObject);
             UiThread.Start();

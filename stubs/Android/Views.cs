@@ -253,10 +253,8 @@ namespace Android.Views
             get { return Children.Count; }
         }
 
-        public View FocusedChild
-        {
-            get { return null; }
-        }
+        // The child holding the focus (set by the web view stand-in for its video frame).
+        public View FocusedChild { get; internal set; }
 
         public virtual View GetChildAt(int index)
         {

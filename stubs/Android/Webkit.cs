@@ -1,9 +1,11 @@
 // Stand-in for Mono.Android's web views (Android.Webkit): a WebView records the page it loads and
-// prints it as one "WEB: url" line; nothing is fetched or rendered.
+// prints it as one "WEB: url" line; nothing is fetched or rendered. Its page can ask its chrome
+// client for full-screen video (the phone's `video start`).
 using System.Collections.Generic;
 using Android.Content;
 using Android.Util;
 using Android.Views;
+using Android.Widget;
 using PhoneRuntime;
 
 namespace Android.Webkit
@@ -70,8 +72,29 @@ namespace Android.Webkit
         {
         }
 
+        WebChromeClient chromeClient;
+
         public virtual void SetWebChromeClient(WebChromeClient client)
         {
+            chromeClient = client;
+        }
+
+        // The page asks for full-screen video (the phone's `video start`): as a WebView does, the
+        // chrome client gets a frame whose focused child is the video view.
+        internal void ShowVideo()
+        {
+            var frame = new FrameLayout(Context);
+            var video = new VideoView(Context);
+            frame.AddView(video);
+            frame.FocusedChild = video;
+            chromeClient?.OnShowCustomView(frame, new CustomViewCallback());
+        }
+
+        class CustomViewCallback : Java.Lang.Object, WebChromeClient.ICustomViewCallback
+        {
+            public void OnCustomViewHidden()
+            {
+            }
         }
 
         public void AddJavascriptInterface(Java.Lang.Object obj, string interfaceName)

@@ -272,8 +272,11 @@ namespace Android.Widget
         }
     }
 
+    // Plays nothing; the phone's `video end` command makes it reach its end.
     public class VideoView : SurfaceView
     {
+        MediaPlayer.IOnCompletionListener completion;
+
         public VideoView(Context context) : base(context)
         {
         }
@@ -284,6 +287,12 @@ namespace Android.Widget
 
         public void SetOnCompletionListener(MediaPlayer.IOnCompletionListener l)
         {
+            completion = l;
+        }
+
+        internal void Complete()
+        {
+            completion?.OnCompletion(new MediaPlayer());
         }
 
         public void SetOnErrorListener(MediaPlayer.IOnErrorListener l)

@@ -2,10 +2,12 @@
 // reads one command a line from stdin and, after each, waits until the app is idle (nothing
 // queued on the UI loop, no async void pending; after 20 s it prints TIMEOUT and goes on).
 //
-// Usage: Device [--data DIR] [--extra key=value]... [--activity ClassName]
+// Usage: Device [--data DIR] [--extra key=value]... [--activity ClassName] [--run Dll:Type.Method]
 //   --data DIR            the phone's data folder (default ./.data/device): files/, shared_prefs/
 //   --extra key=value     an extra of the launch intent (e.g. google.message_id=1); repeatable
 //   --activity Class      start this activity instead of the launcher one (as `am start`)
+//   --run Dll:Type.Method call that public static method of that assembly before the app starts
+//                         (for TEST code only, e.g. to add a test purchase to the billing stand-in)
 //
 // Commands:
 //   screen                print the screen (format below)
@@ -20,18 +22,20 @@
 //   back                  the back key
 //   dialog BUTTON         press positive|negative|neutral, or the button with that text
 //   date YYYY-MM-DD       set the shown date picker's date and press OK
-//   online | offline      switch the network
+//   online | offline      switch the network (offline: no active network, HTTP calls fail)
+//   video start|end       the shown web page asks for full-screen video (its chrome client's
+//                         OnShowCustomView with a frame holding a VideoView) / that video ends
 //   home | resume         the launcher comes on top / the app comes back (or starts again)
 //   wait MS               let MS milliseconds pass
 //   quit                  end the device
 //
 // Screen format (one item a line, texts in double quotes with \" \\ \n escapes):
 //   SCREEN <Activity>[/<child activity>...] title="<title>"     (or SCREEN launcher)
-//   VIEW <id|-> <Type> ["text"] [hint="..."] [image=<drawable name|url>] [url=<page>]
+//   VIEW <id|-> <Type> ["text"] [hint="..."] [image=<drawable name|url>] [url=<page>] [selected]
 //   TABS current=<tag> tags=<tag>,<tag>,...
 //   DRAWER <id> open
 //   LIST <id> <Type> rows=<n> first=<first visible row>
-//   ROW <list id> <n>[ header| footer]: <id|->="text" <id|->=[image] ...
+//   ROW <list id> <n>[ header| footer]: <id|->="text" <id|->=[image][ height=<px the app set>] ...
 //   DIALOG <Type> [date=YYYY-MM-DD] [title="..."] [message="..."] [positive="..."] [negative="..."] [neutral="..."]
 //   END
 // Other lines print as they happen: ACTIVITY: <class> (an activity comes on top; "launcher"),
@@ -54,6 +58,7 @@ namespace Device
         {
             string data = Path.Combine(".data", "device");
             string activity = null;
+            string run = null;
             var extras = new Dictionary<string, string>();
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
@@ -61,6 +66,7 @@ namespace Device
                 {
                     case "--data": data = args[i + 1]; break;
                     case "--activity": activity = args[i + 1]; break;
+                    case "--run": run = args[i + 1]; break;
                     case "--extra":
                         int eq = args[i + 1].IndexOf('=');
                         extras[args[i + 1].Substring(0, eq)] = args[i + 1].Substring(eq + 1);
@@ -71,6 +77,11 @@ namespace Device
                 }
             }
 
+            if (run != null)
+            {
+                int colon = run.LastIndexOf(':'), dot = run.LastIndexOf('.');
+                Assembly.LoadFrom(run.Substring(0, colon)).GetType(run.Substring(colon + 1, dot - colon - 1)).GetMethod(run.Substring(dot + 1)).Invoke(null, null);
+            }
             Phone.Start(Assembly.Load("com.lorvetec.app"), data);
             Phone.Launch(extras, activity);
             WaitIdle();

@@ -39,6 +39,9 @@ ParseServer.startApp({
   port: 1337,
   mountPath: '/parse',
   allowClientClassCreation: true,
+  // Users readable by all, as on the hosted Parse the app was written for: sign-up looks the
+  // username up first.
+  enforcePrivateUsers: false,
   logsFolder: process.env.PARSE_LOGS || require('path').join(__dirname, '..', '..', '.data', 'parse-logs'),
   analyticsAdapter,
   auth: { facebook: { module: facebookAuth } },

@@ -14,11 +14,9 @@ namespace Xamarin.Facebook
 {
     public static class FacebookSdk
     {
-        internal static Context ApplicationContext { get; private set; }
-
+        // Nothing to set up: the test account is read when it is needed.
         public static void SdkInitialize(Context context)
         {
-            ApplicationContext = context;
         }
     }
 

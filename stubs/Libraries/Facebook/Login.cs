@@ -1,6 +1,7 @@
 // Stand-in for the Facebook Android SDK's login (Xamarin.Facebook.Login, .Login.Widget): the
 // login manager and the login button. Logging in signs the device's Facebook test account in
-// (no Facebook screen) and reports success to the registered callback on the UI loop.
+// (no Facebook screen) and reports success to the registered callback on the UI loop (an error
+// when the phone is offline).
 using System;
 using Android.Content;
 using Android.OS;

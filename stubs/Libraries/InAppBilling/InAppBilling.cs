@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.InAppBilling (Google Play billing): the store lists the products asked
-// for, holds no purchase, and no purchase completes on this device (nothing is paid). When the
-// device has no store account (a file named "no-play-account" in the app's data folder),
-// connecting fails with OnInAppBillingError. Only test code adds to TestPurchases.
+// for (none while the phone is offline), holds no purchase, and no purchase completes on this
+// device (nothing is paid). When the device has no store account (a file named "no-play-account"
+// in the app's data folder), connecting fails with OnInAppBillingError. Only test code adds to
+// TestPurchases.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -27,8 +28,6 @@ namespace Xamarin.InAppBilling
     public class Product
     {
         public string ProductId { get; set; }
-
-        public string Type { get; set; }
     }
 
     public class Purchase
@@ -109,9 +108,14 @@ namespace Xamarin.InAppBilling
 
         public Task<IList<Product>> QueryInventoryAsync(IList<string> skuList, string itemType)
         {
+            // Offline the store can't be asked: no list comes back.
+            if (!Network.IsOnline)
+            {
+                return Task.FromResult<IList<Product>>(null);
+            }
             IList<Product> products = skuList
                 .Where(id => !id.StartsWith("android.test."))
-                .Select(id => new Product { ProductId = id, Type = itemType })
+                .Select(id => new Product { ProductId = id })
                 .ToList();
             return Task.FromResult(products);
         }

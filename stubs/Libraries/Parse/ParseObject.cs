@@ -19,9 +19,9 @@ namespace Parse
             ClassName = className;
         }
 
-        public string ClassName { get; private set; }
+        internal string ClassName { get; private set; }
 
-        public string ObjectId { get; internal set; }
+        internal string ObjectId { get; set; }
 
         public object this[string key]
         {
