@@ -61,13 +61,13 @@ namespace Tests
 
             string output = Run(Phone.NewData(), "tap btn_register; type password pw2; tap btn_register; type txt_email bad; tap btn_register;"
                 + " type txt_firstname A; tap btn_register; type txt_firstname Ann; tap btn_register; type txt_lastname B; tap btn_register;"
-                + " type txt_lastname Bee; type txt_username " + taken + "; tap btn_register; type txt_email " + name + "@test.example; tap btn_register;"
-                + " type txt_username " + name + "; tap txt_dob; screen; date 1990-05-17; screen; tap btn_register; screen");
+                + " type txt_lastname Bee; tap btn_register; tap txt_dob; screen; date 1990-05-17; screen; type txt_username " + taken + "; tap btn_register;"
+                + " type txt_email " + name + "@test.example; tap btn_register; type txt_username " + name + "; tap btn_register; screen");
 
             string[] toasts =
             {
                 "Please enter password to register.", "Please enter email to register.", "Please enter first name to register.",
-                "Invalid First name.", "Please enter  last name to register.", "Invalid Last name.",
+                "Invalid First name.", "Please enter  last name to register.", "Invalid Last name.", "Please enter  date of birth to register.",
                 "Invalid email address.\\nThe username " + taken + " already exists.", "The username " + taken + " already exists."
             };
             int at = 0;
