@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using Xamarin.InAppBilling;
 using Xunit;
 
 namespace Tests
@@ -89,11 +88,6 @@ namespace Tests
             Assert.Contains("LIST listView ListView rows=23 first=1", s[4]);
         }
 
-        public static void Purchase()
-        {
-            InAppBillingServiceConnection.TestPurchases.Add(new Purchase { ProductId = "yearly_subscription", Type = ItemType.Subscription });
-        }
-
         [Fact]
         public void OfflineGivesNoConnectionAndAnEmptyAnswerNoContent()
         {
@@ -105,7 +99,7 @@ namespace Tests
 
             // Youth (a locked category, open with a purchase) has no news.
             string paid = Phone.Run(data, "tap imageGroup; item right_drawer 6; screen", Main[0], Main[1],
-                "--run", typeof(HomeTests).Assembly.Location + ":Tests.HomeTests.Purchase");
+                "--run", typeof(HomeTests).Assembly.Location + ":Tests.SubscriptionTests.MakePurchase");
             Assert.Contains("LIST listView ListView rows=0 ", paid);
             Assert.Contains(NoContent, Phone.LastScreen(paid));
         }
