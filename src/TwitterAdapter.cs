@@ -1,68 +1,23 @@
 using System.Collections;
 using Android.App;
-using Android.Util;
 using Android.Views;
-using Android.Widget;
 using LorveTec.Core;
-using Xamarin.Facebook.Ads;
 
 namespace com.lorvetec.app
 {
-    class TwitterAdapter : BaseAdapter
+    /// <summary>
+    /// The Twitter list: native ads and tweets.
+    /// </summary>
+    class TwitterAdapter : PostAdapter
     {
-        private Activity mActivity;
-        private ArrayList mListData;
-        private int imageWidth;
-
-        public TwitterAdapter(Activity activity, ArrayList listData)
+        public TwitterAdapter(Activity activity, ArrayList listData) : base(activity, listData)
         {
-            mActivity = activity;
-            mListData = listData;
-
-            DisplayMetrics displayMetrics = mActivity.ApplicationContext.Resources.DisplayMetrics;
-            int valueInPixels = (int)(mActivity.Resources.GetDimension(Resource.Dimension.avatar_image_height) * 2.0 + mActivity.Resources.GetDimension(Resource.Dimension.right_margin) + mActivity.Resources.GetDimension(Resource.Dimension.left_margin_description));
-            imageWidth = displayMetrics.WidthPixels - valueInPixels;
         }
 
-        public override int Count
+        protected override View GetPostView(int position, View convertView, ViewGroup parent)
         {
-            get { return mListData.Count; }
-        }
-
-        public override Java.Lang.Object GetItem(int position)
-        {
-            return null;
-        }
-
-        public override long GetItemId(int position)
-        {
-            return position;
-        }
-
-        public override View GetView(int position, View convertView, ViewGroup parent)
-        {
-            if (mListData[position] is NativeAd)
-            {
-                return AdViewHolder.GetView(mActivity, (NativeAd)mListData[position], convertView, parent);
-            }
-
-            TwitterViewHolder holder;
-            if (convertView == null || !(convertView.Tag is TwitterViewHolder))
-            {
-                convertView = mActivity.LayoutInflater.Inflate(Resource.Layout.instagram_list_row, parent, false);
-                holder = new TwitterViewHolder();
-                holder.title = convertView.FindViewById<TextView>(Resource.Id.userName);
-                holder.time = convertView.FindViewById<TextView>(Resource.Id.time);
-                holder.description = convertView.FindViewById<TextView>(Resource.Id.description);
-                holder.avatar = convertView.FindViewById<ImageView>(Resource.Id.avatar);
-                holder.image = convertView.FindViewById<ImageView>(Resource.Id.postImage);
-                convertView.Tag = holder;
-            }
-            else
-            {
-                holder = (TwitterViewHolder)convertView.Tag;
-            }
-            holder.bind((Tweet)mListData[position], mActivity, imageWidth);
+            Holder<TwitterViewHolder>(ref convertView, parent, Resource.Layout.instagram_list_row, Resource.Id.userName, Resource.Id.postImage)
+                .bind((Tweet)mListData[position], mActivity, imageWidth);
             return convertView;
         }
     }
