@@ -1,7 +1,7 @@
 namespace com.lorvetec.app
 {
     /// <summary>
-    /// One left-drawer entry; an icon of 0 shows no icon.
+    /// One drawer entry; an icon of 0 shows no icon.
     /// </summary>
     public class NavDrawerItem
     {

@@ -5,12 +5,16 @@ using Android.Widget;
 
 namespace com.lorvetec.app
 {
+    /// <summary>
+    /// A drawer's rows: each entry's icon (none for 0) and title. The right drawer's entries are
+    /// NavDrawerItems too.
+    /// </summary>
     public class NavDrawerListAdapter : BaseAdapter
     {
         private Context context;
-        private List<NavDrawerItem> navDrawerItems;
+        private IReadOnlyList<NavDrawerItem> navDrawerItems;
 
-        public NavDrawerListAdapter(Context context, List<NavDrawerItem> navDrawerItems)
+        public NavDrawerListAdapter(Context context, IReadOnlyList<NavDrawerItem> navDrawerItems)
         {
             this.context = context;
             this.navDrawerItems = navDrawerItems;

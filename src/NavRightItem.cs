@@ -6,13 +6,15 @@ namespace com.lorvetec.app
     /// One right-drawer entry read from raw/menu.xml. Type 0 picks a category (Link), type 1 opens
     /// Link in a web page and type 2 opens SubItems; an icon of 0 shows no icon.
     /// </summary>
-    public class NavRightItem
+    public class NavRightItem : NavDrawerItem
     {
-        public string Title { get; set; }
         public int Type { get; set; }
         public string Link { get; set; }
         public bool IsSubscribe { get; set; }
-        public int Icon { get; set; }
         public List<NavRightItem> SubItems { get; set; }
+
+        public NavRightItem() : base(null, 0)
+        {
+        }
     }
 }
