@@ -82,8 +82,6 @@ namespace Android.App
         public virtual void OnDestroy()
         {
         }
-
-        public abstract IBinder OnBind(Intent intent);
     }
 
     public class ActivityManager : Java.Lang.Object
@@ -289,11 +287,6 @@ namespace Android.App
         public void InvalidateOptionsMenu()
         {
             UiThread.Post(() => Phone.CreateOptionsMenu(this));
-        }
-
-        public void RunOnUiThread(Action action)
-        {
-            UiThread.Post(action);
         }
 
         public void SetContentView(int layoutResID)

@@ -271,7 +271,6 @@ namespace Android.Content
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor PutStringSet(string key, ICollection<string> values);
         void Apply();
-        bool Commit();
     }
 }
 

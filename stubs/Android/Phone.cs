@@ -601,12 +601,6 @@ namespace PhoneRuntime
                 prefs.Apply(changes);
                 changes.Clear();
             }
-
-            public bool Commit()
-            {
-                Apply();
-                return true;
-            }
         }
     }
 }

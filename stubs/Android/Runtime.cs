@@ -9,9 +9,7 @@ namespace Android.Runtime
 {
     public enum JniHandleOwnership
     {
-        DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2
+        DoNotTransfer = 0
     }
 
     [AttributeUsage(AttributeTargets.All)]
@@ -78,10 +76,6 @@ namespace Android.OS
         {
             return Values.Keys.ToList();
         }
-    }
-
-    public interface IBinder
-    {
     }
 
     public static class Build

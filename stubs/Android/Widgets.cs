@@ -52,8 +52,6 @@ namespace Android.Media
 {
     public enum MediaError
     {
-        Unknown = 1,
-        ServerDied = 100
     }
 
     public class MediaPlayer : Java.Lang.Object
@@ -187,10 +185,6 @@ namespace Android.Widget
     // Remembers what it shows: a drawable's name or the address of a picture.
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context)
-        {
-        }
-
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
         }
@@ -255,20 +249,6 @@ namespace Android.Widget
             public LayoutParams(int width, int height) : base(width, height)
             {
             }
-        }
-    }
-
-    public class RelativeLayout : ViewGroup
-    {
-        public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-        }
-    }
-
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
         }
     }
 

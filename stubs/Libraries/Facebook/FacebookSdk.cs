@@ -95,9 +95,7 @@ namespace Xamarin.Facebook
 
     public enum HttpMethod
     {
-        Get,
-        Post,
-        Delete
+        Get
     }
 
     public class FacebookRequestError : Java.Lang.Object

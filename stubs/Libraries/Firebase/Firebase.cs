@@ -113,11 +113,6 @@ namespace Firebase.Iid
         public virtual void OnTokenRefresh()
         {
         }
-
-        public override IBinder OnBind(Intent intent)
-        {
-            return null;
-        }
     }
 }
 
