@@ -1,272 +1,49 @@
-using System;
 using System.Collections;
-using System.Collections.Generic;
+using System.Threading.Tasks;
 using Android.App;
-using Android.Content;
-using Android.OS;
-using Android.Views;
 using Android.Widget;
 using LorveTec.Core;
-using PullToRefresharp.Android.Views;
-using Xamarin.Facebook.Ads;
 
 namespace com.lorvetec.app
 {
     /// <summary>
-    /// The Facebook tab's list of TabGroupActivity.facebooks, built as InstagramActivity: pull to
-    /// refresh reloads, scrolling to the end loads older posts, and a tapped post opens in a web
-    /// page.
+    /// The Facebook tab's list of TabGroupActivity.facebooks; a tapped post opens in a web page.
     /// </summary>
     [Activity(Label = "FacebookActivity", ConfigurationChanges = Android.Content.PM.ConfigChanges.Orientation, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    public class FacebookActivity : Activity, IAdListener
+    public class FacebookActivity : FeedTabActivity
     {
-        private FacebookGroupActivity parent;
-        private ListView listView;
-        private FacebookAdapter adapter;
-        private string filter;
-        private readonly object Lock = new object();
-        private bool isLoading;
-        private static int currentPosition = 0;
-        private static int top = 0;
-        private bool subscribeAdded = false;
-        private string loadedBeforeId = null;
-        private int preLast;
+        private static readonly int[] position = new int[2];
 
-        private NativeAd nativeAd;
-        private int adIndex = Constants.Initial_Ad_Display_Position_FBAds;
-        private List<int> adIndexes = new List<int>();
-
-        public void OnAdLoaded(IAd ad)
+        protected override ArrayList Items
         {
-            if (!TabGroupActivity.IsPurchaseValid())
-            {
-                try
-                {
-                    ((NativeAd)ad).SetAdListener(this);
-                    int index = adIndexes[0];
-                    adIndexes.RemoveAt(0);
-                    TabGroupActivity.facebooks.Insert(index, ad);
-                    adapter.NotifyDataSetChanged();
-                }
-                catch (Exception)
-                {
-                }
-            }
+            get { return TabGroupActivity.facebooks; }
+            set { TabGroupActivity.facebooks = value; }
         }
 
-        public void OnError(IAd iAd, AdError adError)
+        protected override BaseAdapter CreateAdapter()
         {
+            return new FacebookAdapter(this, TabGroupActivity.facebooks);
         }
 
-        public void OnAdClicked(IAd iAd)
+        protected override string TimelineName
         {
+            get { return "Facebook"; }
         }
 
-        protected override void OnCreate(Bundle bundle)
+        protected override int[] Position
         {
-            base.OnCreate(bundle);
-            SetContentView(Resource.Layout.instagram_activity);
-
-            parent = (FacebookGroupActivity)Parent;
-            filter = TabGroupActivity.FILTER;
-
-            if (TabGroupActivity.facebooks == null)
-            {
-                TabGroupActivity.facebooks = new ArrayList();
-            }
-            listView = FindViewById<ListView>(Resource.Id.listView);
-            adapter = new FacebookAdapter(this, TabGroupActivity.facebooks);
-            listView.Adapter = adapter;
-
-            listView.ItemClick += async (object sender, AdapterView.ItemClickEventArgs e) =>
-            {
-                int position = e.Position;
-                if (position < TabGroupActivity.facebooks.Count && TabGroupActivity.facebooks[position] is NativeAd)
-                {
-                    return;
-                }
-                if (position < TabGroupActivity.facebooks.Count)
-                {
-                    LorveTec.Core.Facebook facebook = (LorveTec.Core.Facebook)TabGroupActivity.facebooks[position];
-                    await DRALARIAAnalytics.Instance.DetailTimeline(this, facebook.name, facebook.socialobject_id, facebook.link, facebook.id);
-
-                    Intent intent = new Intent(this, typeof(WebViewActivity));
-                    intent.PutExtra("title", facebook.name);
-                    intent.PutExtra("link", facebook.link);
-                    StartActivity(intent);
-                }
-                else
-                {
-                    Intent intent = new Intent(this, typeof(SubscribeActivity));
-                    parent.parent.StartActivityForResult(intent, TabGroupActivity.ACTIVITY_SUBSCRIBE);
-                }
-            };
-
-            ((IPullToRefresharpView)listView).RefreshActivated += delegate
-            {
-                LoadData();
-            };
-
-            listView.Scroll += (object sender, AbsListView.ScrollEventArgs e) =>
-            {
-                lock (Lock)
-                {
-                    currentPosition = e.FirstVisibleItem;
-                    View v = listView.GetChildAt(0);
-                    top = (v == null) ? 0 : v.Top;
-
-                    int lastInScreen = e.FirstVisibleItem + e.VisibleItemCount;
-                    if (lastInScreen >= e.TotalItemCount && !isLoading && listView.GetChildAt(listView.ChildCount - 1) != null && listView.GetChildAt(listView.ChildCount - 1).Bottom <= listView.Height)
-                    {
-                        if (preLast != lastInScreen)
-                        {
-                            preLast = lastInScreen;
-                            isLoading = true;
-                            LoadMore();
-                        }
-                    }
-                    else
-                    {
-                        isLoading = false;
-                    }
-                }
-            };
-
-            if (TabGroupActivity.facebooks.Count == 0 || filter != TabGroupActivity.FILTER)
-            {
-                LoadData();
-            }
-            else
-            {
-                createAndLoadNativeAds();
-            }
+            get { return position; }
         }
 
-        protected override async void OnResume()
+        protected override async Task<ICollection> Fetch(string group, string before, bool refresh)
         {
-            base.OnResume();
-
-            await DRALARIAAnalytics.Instance.TimelineVisited(this, "Facebook");
-
-            if (TabGroupActivity.FILTER != null && !TabGroupActivity.FILTER.Equals(filter))
-            {
-                filter = TabGroupActivity.FILTER;
-                LoadData();
-            }
-            else
-            {
-                listView.SetSelectionFromTop(currentPosition, top);
-            }
+            return await Services.FetchFacebook(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, group, TabGroupActivity.FILTER, before, refresh);
         }
 
-        /// <summary>
-        /// The group the Home tab loaded this list with: the favourite team's when the home menu
-        /// is on, else the chosen group or the startup call.
-        /// </summary>
-        private string GetGroup()
+        protected override string[] Describe(object item)
         {
-            string group = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
-            if (Constants.ENABLE_HOME_MENU && Utils.GetFavoriteTeamName() != null)
-            {
-                group = Constants.FEED_SUBJECT + "-" + Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
-            }
-            return group;
-        }
-
-        private async void LoadData()
-        {
-            if (Utils.IsInternetConnected(this))
-            {
-                TabGroupActivity.ShowProgressDialog();
-
-                List<LorveTec.Core.Facebook> facebooks = await Services.FetchFacebook(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, GetGroup(), TabGroupActivity.FILTER, null, true);
-                isLoading = false;
-                TabGroupActivity.facebooks.Clear();
-                TabGroupActivity.facebooks.AddRange(facebooks);
-
-                adIndex = Constants.Initial_Ad_Display_Position_FBAds;
-                adIndexes.Clear();
-                createAndLoadNativeAds();
-
-                adapter.NotifyDataSetChanged();
-                ((IPullToRefresharpView)listView).OnRefreshCompleted();
-                TabGroupActivity.CloseProgressDialog();
-                listView.SmoothScrollToPosition(0);
-            }
-            else
-            {
-                AlertDialog.Builder alert = new AlertDialog.Builder(TabGroupActivity.CONTEXT);
-                alert.SetMessage(GetString(Resource.String.not_connected));
-                alert.SetPositiveButton("Close", (senderAlert, args) =>
-                {
-                    ((IPullToRefresharpView)listView).OnRefreshCompleted();
-                    isLoading = false;
-                }).Create().Show();
-            }
-        }
-
-        private async void LoadMore()
-        {
-            if (!TabGroupActivity.isUnlimited() && TabGroupActivity.facebooks.Count > 0)
-            {
-                if (!subscribeAdded)
-                {
-                    subscribeAdded = true;
-                    var footerView = (ViewGroup)LayoutInflater.Inflate(Resource.Layout.subscribe_footer_row, listView, false);
-                    footerView.FindViewById<Button>(Resource.Id.btnSubscribe).Click += delegate
-                    {
-                        StartActivity(new Intent(this, typeof(SubscribeActivity)));
-                    };
-                    listView.AddFooterView(footerView);
-                }
-                TabGroupActivity.CloseProgressDialog();
-            }
-            else if (Utils.IsInternetConnected(this))
-            {
-                if (TabGroupActivity.facebooks.Count > 0)
-                {
-                    string beforeId = ((LorveTec.Core.Facebook)TabGroupActivity.facebooks[TabGroupActivity.facebooks.Count - 1]).id;
-                    if (beforeId == loadedBeforeId)
-                    {
-                        return;
-                    }
-                    loadedBeforeId = beforeId;
-
-                    TabGroupActivity.ShowProgressDialog();
-                    List<LorveTec.Core.Facebook> facebooks = await Services.FetchFacebook(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, GetGroup(), TabGroupActivity.FILTER, beforeId, false);
-                    TabGroupActivity.facebooks.AddRange(facebooks);
-
-                    createAndLoadNativeAds();
-
-                    adapter.NotifyDataSetChanged();
-                    TabGroupActivity.CloseProgressDialog();
-                }
-            }
-            else
-            {
-                AlertDialog.Builder alert = new AlertDialog.Builder(TabGroupActivity.CONTEXT);
-                alert.SetMessage(GetString(Resource.String.not_connected));
-                alert.SetPositiveButton("Close", (senderAlert, args) =>
-                {
-                    isLoading = false;
-                }).Create().Show();
-            }
-        }
-
-        private void createAndLoadNativeAds()
-        {
-            if (!TabGroupActivity.IsPurchaseValid() && TabGroupActivity.facebooks != null)
-            {
-                while (adIndex < TabGroupActivity.facebooks.Count)
-                {
-                    adIndexes.Add(adIndex);
-                    nativeAd = new NativeAd(this, Constants.FB_PLACEMENT_ID);
-                    nativeAd.SetAdListener(this);
-                    nativeAd.LoadAd();
-
-                    adIndex += Constants.Ad_Separation_FB_NATIVE_ADS;
-                }
-            }
+            LorveTec.Core.Facebook facebook = (LorveTec.Core.Facebook)item;
+            return new[] { facebook.name, facebook.socialobject_id, facebook.link, facebook.id };
         }
     }
 }
