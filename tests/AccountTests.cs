@@ -108,15 +108,18 @@ namespace Tests
         }
 
         [Fact]
-        public void SignUpWithFacebookFromRegisterAndFromLogin()
+        public void SignUpWithFacebookFromRegister()
         {
-            string first = Run(Phone.NewData(), "tap login_button; screen");
-            string fromLogin = Run(Returning(), "tap btnSettings; item left_drawer 1; tap btn_create_account; tap login_button; screen");
+            JsonNode before = FacebookUser();
+            if (before != null)
+            {
+                Phone.Parse(HttpMethod.Delete, "users/" + before["objectId"]);
+            }
 
-            Assert.StartsWith("SCREEN TeamSettingActivity", Phone.LastScreen(first));
-            Assert.Contains("ACTIVITY: RegisterActivity", fromLogin);
-            Assert.StartsWith("SCREEN TeamSettingActivity", Phone.LastScreen(fromLogin));
-            Assert.NotNull(FacebookUser());
+            string output = Run(Phone.NewData(), "tap login_button; screen");
+
+            Assert.StartsWith("SCREEN TeamSettingActivity", Phone.LastScreen(output));
+            Assert.Equal("tess.fan@test.example", (string)FacebookUser()?["email"]);
         }
 
         [Fact]

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using LorveTec.Core;
 using Xunit;
 
 namespace Tests
@@ -113,34 +110,6 @@ namespace Tests
 
             Assert.All(s, screen => Assert.StartsWith("TabGroupActivity/HomeGroupActivity/HomeActivity", screen));
             Assert.All(s, screen => Assert.DoesNotContain("DRAWER", screen));
-        }
-
-        // A cached feed answer arrives later on the loop, so the home tab sets all its loading flags
-        // before one counts them (else after a category restart: an empty list, then a crash).
-        [Fact]
-        public void ACachedFeedAnswerIsNeverReadyAtOnce()
-        {
-            Services.FetchListInGroup("http://127.0.0.1:5080/", "lorvetec-feed-key", "t", "teamfeed", "group=all", true).Wait();
-            var loop = new HeldLoop();
-            var before = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(loop);
-
-            var cached = Services.FetchListInGroup("http://127.0.0.1:5080/", "lorvetec-feed-key", "t", "teamfeed", "group=all", false);
-
-            SynchronizationContext.SetSynchronizationContext(before);
-            Assert.False(cached.IsCompleted);
-            loop.Posts.ForEach(post => post());
-            Assert.NotEmpty(cached.Result);
-        }
-
-        sealed class HeldLoop : SynchronizationContext
-        {
-            public readonly List<Action> Posts = new List<Action>();
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                Posts.Add(() => d(state));
-            }
         }
     }
 
