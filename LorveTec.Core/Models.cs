@@ -97,7 +97,6 @@ namespace LorveTec.Core
 
     public class AppDataItem
     {
-        public string objectId;
         public string dailyCampaignTitle;
         public string dailyCampaignURL;
     }

@@ -1,10 +1,8 @@
 using System;
-using Android.Views;
 
 namespace com.lorvetec.app
 {
     public class ActionBarDrawerEventArgs : EventArgs
     {
-        public View DrawerView { get; set; }
     }
 }

@@ -22,7 +22,7 @@ namespace com.lorvetec.app
             base.OnDrawerOpened(drawerView);
             if (DrawerOpened != null)
             {
-                DrawerOpened(this, new ActionBarDrawerEventArgs { DrawerView = drawerView });
+                DrawerOpened(this, new ActionBarDrawerEventArgs());
             }
         }
 
@@ -31,7 +31,7 @@ namespace com.lorvetec.app
             base.OnDrawerClosed(drawerView);
             if (DrawerClosed != null)
             {
-                DrawerClosed(this, new ActionBarDrawerEventArgs { DrawerView = drawerView });
+                DrawerClosed(this, new ActionBarDrawerEventArgs());
             }
         }
     }

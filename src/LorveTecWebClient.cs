@@ -8,11 +8,8 @@ namespace com.lorvetec.app
     /// </summary>
     public class LorveTecWebClient : WebViewClient
     {
-        private Activity activity;
-
         public LorveTecWebClient(Activity activity)
         {
-            this.activity = activity;
         }
 
         public override bool ShouldOverrideUrlLoading(WebView view, string url)

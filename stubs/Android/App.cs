@@ -544,7 +544,7 @@ namespace Android.App
 
         internal void Click(int which)
         {
-            buttons[which].Value?.Invoke(this, new DialogClickEventArgs(which));
+            buttons[which].Value?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
         }
 

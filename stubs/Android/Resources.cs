@@ -210,10 +210,6 @@ namespace PhoneRuntime
 
         static View Create(Context context, XmlElement e)
         {
-            if (e.Name == "include")
-            {
-                return Inflate(context, Phone.Resources.IdOf(e.GetAttribute("layout")).Value);
-            }
             Type type = Resolve(e.Name);
             View view;
             try
@@ -246,7 +242,7 @@ namespace PhoneRuntime
             {
                 image.SetImageResource(res.IdOf(Attr(e, "src")) ?? 0);
             }
-            view.LayoutParameters = new ViewGroup.LayoutParams(Size(Attr(e, "layout_width")), Size(Attr(e, "layout_height")));
+            view.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             if (view is ViewGroup group && !(view is AdapterView))
             {
                 foreach (XmlElement child in e.ChildNodes.OfType<XmlElement>())
@@ -255,20 +251,6 @@ namespace PhoneRuntime
                 }
             }
             return view;
-        }
-
-        static int Size(string value)
-        {
-            if (value == null || value == "wrap_content")
-            {
-                return ViewGroup.LayoutParams.WrapContent;
-            }
-            if (value == "match_parent" || value == "fill_parent")
-            {
-                return ViewGroup.LayoutParams.MatchParent;
-            }
-            Match m = Regex.Match(value, @"^([\d.]+)(\w*)$");
-            return m.Success ? (int)(float.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) * (m.Groups[2].Value == "px" ? 1 : 3)) : ViewGroup.LayoutParams.WrapContent;
         }
 
         static Type Resolve(string name)

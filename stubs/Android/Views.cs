@@ -305,20 +305,10 @@ namespace Android.Views
 
             public LayoutParams(int width, int height)
             {
-                Width = width;
                 Height = height;
             }
 
-            public int Width { get; set; }
-
             public int Height { get; set; }
-        }
-
-        public class MarginLayoutParams : LayoutParams
-        {
-            public MarginLayoutParams(int width, int height) : base(width, height)
-            {
-            }
         }
     }
 

@@ -244,7 +244,7 @@ namespace Android.Widget
         {
         }
 
-        public new class LayoutParams : MarginLayoutParams
+        public new class LayoutParams : ViewGroup.LayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
             {

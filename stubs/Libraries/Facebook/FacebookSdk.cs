@@ -100,17 +100,6 @@ namespace Xamarin.Facebook
 
     public class FacebookRequestError : Java.Lang.Object
     {
-        internal FacebookRequestError(string errorMessage)
-        {
-            ErrorMessage = errorMessage;
-        }
-
-        public string ErrorMessage { get; private set; }
-
-        public override string ToString()
-        {
-            return ErrorMessage;
-        }
     }
 
     public class GraphResponse : Java.Lang.Object
@@ -163,19 +152,12 @@ namespace Xamarin.Facebook
 
         GraphResponse Execute()
         {
-            if (!Network.IsOnline)
-            {
-                return new GraphResponse(null, new FacebookRequestError("No network connection."));
-            }
+            // An error without a network, for a token that is not the test account's, or for another request than GET /me.
             JsonObject account = TestAccount.Load();
-            string id = (string)account["id"];
-            if (accessToken == null || accessToken.Token != TestAccount.TokenFor(id))
+            if (!Network.IsOnline || accessToken == null || accessToken.Token != TestAccount.TokenFor((string)account["id"])
+                || httpMethod != HttpMethod.Get || graphPath != "/me")
             {
-                return new GraphResponse(null, new FacebookRequestError("Invalid OAuth access token."));
-            }
-            if (httpMethod != HttpMethod.Get || (graphPath != "/me" && graphPath != "/" + id))
-            {
-                return new GraphResponse(null, new FacebookRequestError("Unsupported request: " + httpMethod + " " + graphPath));
+                return new GraphResponse(null, new FacebookRequestError());
             }
 
             string fields = parameters != null ? parameters.GetString("fields") : null;

@@ -1,6 +1,6 @@
 // Stand-in for PullToRefresharp (PullToRefresharp.Android, .Android.Views, .Android.Widget): a list
 // view the user can pull to refresh. The phone raises RefreshActivated when the user pulls the list;
-// the list is then refreshing (IsRefreshing) until the app calls OnRefreshCompleted.
+// the app calls OnRefreshCompleted when its list is loaded again.
 // The list view lives in PullToRefresharp.Android.Widget, as in the library: the app's files import
 // both Android.Widget and PullToRefresharp.Android.Views, so a ListView in the latter would make
 // their `ListView` ambiguous. Layouts name it pulltorefresharp.android.widget.ListView.
@@ -26,17 +26,12 @@ namespace PullToRefresharp.Android.Widget
     {
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
-            // The first handler: a pull (raising RefreshActivated) puts the list in its refreshing state.
-            RefreshActivated += (sender, e) => IsRefreshing = true;
         }
 
         public event EventHandler RefreshActivated;
 
-        public bool IsRefreshing { get; private set; }
-
         public void OnRefreshCompleted()
         {
-            IsRefreshing = false;
         }
     }
 }
