@@ -25,6 +25,10 @@ namespace com.lorvetec.app
             {
                 Com.Bumptech.Glide.Glide.With(Android.App.Application.Context).Load(news.author_avatar).Placeholder(Resource.Drawable.loading).Into(avatar);
             }
+            else
+            {
+                avatar.SetImageDrawable(null);
+            }
 
             if (news.pic_r >= 2.5)
             {
@@ -38,6 +42,10 @@ namespace com.lorvetec.app
                     double resizeRatio = (double)imageWidth / (double)news.pic_w;
                     int newHeigth = (int)(news.pic_h * resizeRatio);
                     image.LayoutParameters.Height = newHeigth;
+                }
+                else
+                {
+                    image.LayoutParameters.Height = ViewGroup.LayoutParams.WrapContent;
                 }
                 Com.Bumptech.Glide.Glide.With(context).Load(news.image).Into(image);
                 image.Visibility = ViewStates.Visible;

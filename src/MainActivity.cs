@@ -87,6 +87,13 @@ namespace com.lorvetec.app{
             }
         }
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            // The splash left before its timer fired: no next screen opens.
+            timer?.Dispose();
+        }
+
         protected override async void OnResume()
         {
 

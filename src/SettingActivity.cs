@@ -19,7 +19,7 @@ namespace com.lorvetec.app
 		ListView listView;
 		ArrayList settings = new ArrayList();
 		
-		private static ProgressDialog progressDialog;
+		private ProgressDialog progressDialog;
 		SettingAdapter adapter;
 		List<string> whiteList;
 
@@ -92,7 +92,7 @@ namespace com.lorvetec.app
 			}
 		}
 
-		public static void ShowProgressDialog()
+		public void ShowProgressDialog()
 		{
 			if (!progressDialog.IsShowing)
 			{
@@ -100,7 +100,7 @@ namespace com.lorvetec.app
 			}
 		}
 
-		public static void CloseProgressDialog()
+		public void CloseProgressDialog()
 		{
 			progressDialog.Dismiss();
 

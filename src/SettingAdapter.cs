@@ -96,6 +96,10 @@ namespace com.lorvetec.app
 			{
 				Glide.With(mActivity).Load(current.avatar).Placeholder(Resource.Drawable.placeholder_small).Into(holder.avatar);
 			}
+			else
+			{
+				holder.avatar.SetImageDrawable(null);
+			}
 
 			if (whiteList != null)
 			{
@@ -108,7 +112,7 @@ namespace com.lorvetec.app
 					holder.image.SetImageResource(Resource.Drawable.checkbox_off);
 				}
 
-				if ((whiteList.Count == 0) && (lastSelectedItem == current.id))
+				if ((whiteList.Count == 1) && (lastSelectedItem == current.id))
 				{
 					holder.image.SetImageResource(Resource.Drawable.checkbox_last_on);
 				}

@@ -1,6 +1,6 @@
 /*
  * Lets the user pick a default team from a list downloaded from the feed server. OnCreate reads
- * the stored favourite id, prepares a shared spinner dialog and binds TeamSettingAdapter to the
+ * the stored favourite id, prepares its spinner dialog and binds TeamSettingAdapter to the
  * settings list. LoadData then fetches the list asynchronously, copies it into that same list and
  * tells the adapter to refresh. The adapter saves the selection itself. When
  * TabGroupActivity.IsFirstTime is set, the action bar shows Back and Next, and leaving the screen
@@ -27,10 +27,9 @@ namespace com.lorvetec.app
     public class TeamSettingActivity : ABActivity
     {
         /// <summary>
-        /// Static so the static Show/Close helpers can reach it. Each OnCreate replaces it, so the
-        /// helpers act on the dialog of the most recently created instance.
+        /// Each instance shows and closes its own dialog.
         /// </summary>
-        static ProgressDialog progressDialog;
+        ProgressDialog progressDialog;
 
         ListView listView;
 
@@ -145,7 +144,7 @@ namespace com.lorvetec.app
         /// <summary>
         /// Show ProgressDialog
         /// </summary>
-        public static void ShowProgressDialog()
+        public void ShowProgressDialog()
         {
             // The IsShowing check stops a visible dialog from being shown twice.
             if (!progressDialog.IsShowing)
@@ -155,7 +154,7 @@ namespace com.lorvetec.app
         /// <summary>
         /// Close ProgressDialog
         /// </summary>
-        public static void CloseProgressDialog()
+        public void CloseProgressDialog()
         {
             progressDialog.Dismiss();
         }
@@ -170,6 +169,13 @@ namespace com.lorvetec.app
         {
             base.OnPause();
             await ((App)Application).OnApplicationPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            // A download still running closes this dialog again, which then does nothing.
+            progressDialog.Dismiss();
         }
 
         /// <summary>
