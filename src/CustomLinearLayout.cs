@@ -2,7 +2,8 @@
  * A LinearLayout whose measure and layout passes give every child the same constraints and bounds
  * as the layout itself. OnMeasure lets the base class set the final size, then measures each child
  * again with the parent's specs. OnLayout runs the normal linear layout, then places every child
- * at l, t, r, b, so this later placement replaces the base one and the children overlap.
+ * over the layout's own bounds (0, 0, r - l, b - t), so this later placement replaces the base one
+ * and the children overlap.
  */
 using Android.App;
 using Android.Content;
@@ -46,7 +47,7 @@ namespace com.lorvetec.app
             base.OnLayout(changed, l, t, r, b);
             for (int i = 0; i < ChildCount; i++)
             {
-                GetChildAt(i).Layout(l, t, r, b);
+                GetChildAt(i).Layout(0, 0, r - l, b - t);
             }
         }
     }

@@ -189,7 +189,7 @@ namespace com.lorvetec.app
             string jsonData = "{\"TimelineDetailName\": \"" + EscapeJson(title) + "\",\"socialId\": \"" + EscapeJson(socialId) + "\",\"url\": \"" + EscapeJson(itemUrl) + "\",\"ItemId\": \"" + EscapeJson(itemId) + "\"}";
 
 			// Track Event
-			await LorveTec.Core.Services.TrackEventAsync(EventVisitedTimeline, Constants.PARSE_APPLICATION_ID, Constants.PARSE_RESTAPI_KEY, jsonData, Constants.PARSE_URL);
+			await LorveTec.Core.Services.TrackEventAsync(EventVisitedDetail, Constants.PARSE_APPLICATION_ID, Constants.PARSE_RESTAPI_KEY, jsonData, Constants.PARSE_URL);
             AppEventsLogger logger = AppEventsLogger.NewLogger(context);
             Bundle p = new Bundle();
             p.PutString(MetaDataSocialId, socialId);

@@ -193,6 +193,8 @@ namespace com.lorvetec.app
                 isLoading = false;
                 Items.Clear();
                 Items.AddRange(items);
+                loadedBeforeId = null;
+                preLast = 0;
 
                 adIndex = Constants.Initial_Ad_Display_Position_FBAds;
                 adIndexes.Clear();

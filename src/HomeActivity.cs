@@ -273,6 +273,8 @@ namespace com.lorvetec.app
 
                 TabGroupActivity.newsHome.Clear();
                 TabGroupActivity.newsHomeAll.Clear();
+                adIndex = Constants.Initial_Ad_Display_Position_FBAds;
+                adIndexes.Clear();
 
                 int count = news.Count;
                 if (count > 0)
@@ -366,13 +368,14 @@ namespace com.lorvetec.app
             {
                 if (TabGroupActivity.newsHomeAll != null && TabGroupActivity.newsHomeAll.Count > 0)
                 {
-                    string beforeKey = TabGroupActivity.newsAll[TabGroupActivity.newsHomeAll.Count - 1].identifier;
+                    string beforeKey = TabGroupActivity.newsHomeAll[TabGroupActivity.newsHomeAll.Count - 1].identifier;
 
                     if (beforeKey == loadedBeforeId)
                     {
                         CloseProgressDialog();
                         ((IPullToRefresharpView)listView).OnRefreshCompleted();
                         adapter.NotifyDataSetChanged();
+                        this.isLoading = false;
                         return;
                     }
 

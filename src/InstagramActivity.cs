@@ -13,6 +13,7 @@ using Android.Graphics;
 using Android.Content.Res;
 using Xamarin.Facebook.Ads;
 using System.Collections.Generic;
+using System.Linq;
 using Android.Media;
 
 
@@ -181,6 +182,10 @@ namespace com.lorvetec.app
 				isLoading = false;
 				TabGroupActivity.instagrams.Clear ();
 				TabGroupActivity.instagrams.AddRange (instagramFetched);
+				loadedBeforeId = null;
+				preLast = 0;
+				adIndex = Constants.Initial_Ad_Display_Position_FBAds;
+				adIndexes.Clear ();
 
 				createAndLoadNativeAds ();
 
@@ -227,7 +232,7 @@ namespace com.lorvetec.app
 				if (Utils.IsInternetConnected (this)) {
 
 					if (TabGroupActivity.instagrams != null && TabGroupActivity.instagrams.Count > 0) {
-						string beforeId = ((LorveTec.Core.Instagram)TabGroupActivity.instagrams [TabGroupActivity.instagrams.Count - 1]).id;
+						string beforeId = TabGroupActivity.instagrams.OfType<LorveTec.Core.Instagram> ().LastOrDefault (i => !featuredIds.Contains (i.id))?.id;
 						if (beforeId == loadedBeforeId) {
 							return;	
 						}
@@ -272,10 +277,20 @@ namespace com.lorvetec.app
 			} 
 		}
 
+		/// <summary>
+		/// Featured posts are not pages of the feed, so load more never takes one as its cursor.
+		/// </summary>
+		private static HashSet<string> featuredIds = new HashSet<string> ();
+
 		void createAndLoadFeatured(List<LorveTec.Core.Instagram> featuredInstagrams) {
 			int adIndex = Constants.Initial_Ad_Display_Position_Featured;
 			if (TabGroupActivity.instagrams != null) {
 				foreach (LorveTec.Core.Instagram featuredInstagram in featuredInstagrams) {
+					featuredIds.Add (featuredInstagram.id);
+					// Already in the shared list, from the data load or an earlier instance.
+					if (TabGroupActivity.instagrams.OfType<LorveTec.Core.Instagram> ().Any (i => i.id == featuredInstagram.id)) {
+						continue;
+					}
 					if (adIndex > TabGroupActivity.instagrams.Count) {
 						adIndex = TabGroupActivity.instagrams.Count;
 					}

@@ -175,6 +175,12 @@ namespace com.lorvetec.app
 			await ((App) this.Application).OnApplicationPause ();
 		}
 
+		protected override void OnDestroy ()
+		{
+			base.OnDestroy ();
+			RegisterActivity.SignupFinished -= OnSignupFinished;
+		}
+
 		private class GraphCallback : Java.Lang.Object, GraphRequest.ICallback
 		{
 			public event EventHandler<GraphResponseEventArgs> RequestCompleted = delegate{};
@@ -206,8 +212,14 @@ namespace com.lorvetec.app
 				
 				System.Console.WriteLine ("Starting login to parse");
 				progressDialog.Show ();
-				await ParseFacebookUtils.LogInAsync (loginResult.AccessToken.UserId, 
-					loginResult.AccessToken.Token, DateTime.Now.AddMonths(2));
+				try {
+					await ParseFacebookUtils.LogInAsync (loginResult.AccessToken.UserId, 
+						loginResult.AccessToken.Token, DateTime.Now.AddMonths(2));
+				} catch (Exception) {
+					progressDialog.Hide ();
+					Toast.MakeText (this, string.Format("{0}: {1}", GetString(Resource.String.error), "Unable to logon due to an error, please try again later."), ToastLength.Long).Show ();
+					return;
+				}
 
 				var parameters = new Bundle ();
 				parameters.PutString ("fields", "id,name,age_range,email,first_name,last_name");
@@ -245,6 +257,10 @@ namespace com.lorvetec.app
 						LoginFinishedEventArgs args = new LoginFinishedEventArgs (true, mContext);
 						LoginFinished (null, args);
 
+					} else {
+						// Logged in to Parse already; only the profile details are missing.
+						progressDialog.Hide ();
+						LoginFinished (null, new LoginFinishedEventArgs (true, mContext));
 					}
 				};
 

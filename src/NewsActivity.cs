@@ -214,6 +214,10 @@ namespace com.lorvetec.app
                 TabGroupActivity.newsAll.Clear();
                 TabGroupActivity.news.Clear();
                 TabGroupActivity.newsAll.AddRange(news);
+                loadedBeforeId = null;
+                preLast = 0;
+                adIndex = Constants.Initial_Ad_Display_Position_FBAds;
+                adIndexes.Clear();
 
                 for (int i = 0; i < news.Count; i++)
                 {

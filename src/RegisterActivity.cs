@@ -185,7 +185,7 @@ namespace com.lorvetec.app
 						user[lastNameConfig.mappingParse] = txt_lastname.Text.Trim();
 					}
 
-					if (dobConfig.capture)
+					if (dobConfig.capture && !string.IsNullOrEmpty(txt_dob.Text))
 					{
 						user[dobConfig.mappingParse] = DateTime.Parse(txt_dob.Text);
 					}
@@ -274,7 +274,16 @@ namespace com.lorvetec.app
 			{
 				System.Console.WriteLine("Starting lohin to parse");
 				progressDialog.Show();
-				await ParseFacebookUtils.LogInAsync(AccessToken.CurrentAccessToken.UserId, AccessToken.CurrentAccessToken.Token, DateTime.Now.AddMonths(2));
+				try
+				{
+					await ParseFacebookUtils.LogInAsync(AccessToken.CurrentAccessToken.UserId, AccessToken.CurrentAccessToken.Token, DateTime.Now.AddMonths(2));
+				}
+				catch (Exception)
+				{
+					progressDialog.Hide();
+					Toast.MakeText(this, "Unable to create an account due to an error, please try again later.", ToastLength.Long).Show();
+					return;
+				}
 
 
 				var args = new SignupFinishedEventArgs(true, mContext);
@@ -327,6 +336,12 @@ namespace com.lorvetec.app
 							System.Console.WriteLine(ex.Message);
 						}
 
+						SignupFinished(null, args);
+						progressDialog.Dismiss();
+					}
+					else
+					{
+						// Signed up on Parse already; only the profile details are missing.
 						SignupFinished(null, args);
 						progressDialog.Dismiss();
 					}

@@ -326,6 +326,13 @@ namespace com.lorvetec.app
 			await ((App)Application).OnApplicationPause();
 		}
 
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            LoginActivity.LoginFinished -= HandleLoginFinished;
+            RegisterActivity.SignupFinished -= HandleSignupFinished;
+        }
+
         /// <summary>
         /// Adds the seconds to the epoch in UTC, then converts to the device's local zone; for
         /// example, 86400 gives one day after the epoch, shown in local time.

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Content;
 using Parse;
 using HockeyApp.Android;
@@ -200,6 +201,9 @@ namespace com.lorvetec.app
 
 				TabGroupActivity.twitters.Clear();
 				TabGroupActivity.twitters.AddRange(tweets);
+				this.loadedBeforeId = null;
+				this.adIndex = Constants.Initial_Ad_Display_Position_FBAds;
+				this.adIndexes.Clear();
 
 				createAndLoadNativeAds();
 
@@ -250,7 +254,7 @@ namespace com.lorvetec.app
 			{
 				if (TabGroupActivity.twitters != null && TabGroupActivity.twitters.Count > 0)
 				{
-					String beforeId = ((LorveTec.Core.Tweet)TabGroupActivity.twitters[TabGroupActivity.twitters.Count - 1]).identifier;
+					String beforeId = TabGroupActivity.twitters.OfType<LorveTec.Core.Tweet>().LastOrDefault(t => !featuredIds.Contains(t.identifier))?.identifier;
 
 					if(beforeId == this.loadedBeforeId){
 						return;
@@ -299,11 +303,21 @@ namespace com.lorvetec.app
 			}
 		}
 
+		/// <summary>
+		/// Featured tweets are not pages of the feed, so load more never takes one as its cursor.
+		/// </summary>
+		private static HashSet<String> featuredIds = new HashSet<String>();
+
 		private void createAndLoadFeatured(List<LorveTec.Core.Tweet> featuredTweets){
 			int position = Constants.Initial_Ad_Display_Position_Featured;
 			if (TabGroupActivity.twitters != null)
 			{
 				foreach(LorveTec.Core.Tweet tweet in featuredTweets){
+					featuredIds.Add(tweet.identifier);
+					// Already in the shared list, from the data load or an earlier instance.
+					if(TabGroupActivity.twitters.OfType<LorveTec.Core.Tweet>().Any(t => t.identifier == tweet.identifier)){
+						continue;
+					}
 					if(position > TabGroupActivity.twitters.Count){
 						position = TabGroupActivity.twitters.Count;
 					}

@@ -28,7 +28,7 @@ namespace com.lorvetec.app
     public class VideoEnabledWebView : WebView
     {
         /// <summary>
-        /// Set only by SetWebChromeClient, and only when the client's type matches exactly.
+        /// Set only by SetWebChromeClient: to a client whose type matches exactly, or to null.
         /// </summary>
         public VideoEnabledWebChromeClient videoEnabledWebChromeClient;
 
@@ -67,8 +67,8 @@ namespace com.lorvetec.app
             // injected script.
             Settings.JavaScriptEnabled = true;
             // This is an exact type match, so a subclass of VideoEnabledWebChromeClient is passed
-            // on but not stored. A null client throws, because GetType is called on it.
-            if (client.GetType() == typeof(VideoEnabledWebChromeClient))
+            // on but not stored. A null client clears the stored one.
+            if (client == null || client.GetType() == typeof(VideoEnabledWebChromeClient))
             {
                 this.videoEnabledWebChromeClient = (VideoEnabledWebChromeClient)client;
             }
@@ -130,8 +130,10 @@ namespace com.lorvetec.app
 
             /// <summary>
             /// Bridge calls arrive off the UI thread, so hiding the view is posted to the main
-            /// looper.
+            /// looper. Exported under the name the injected script calls.
             /// </summary>
+            [Android.Webkit.JavascriptInterface]
+            [Java.Interop.Export("notifyVideoEnd")]
             public void NotifyVideoEnd()
             {
                 // This code is not executed in the UI thread, so we must force that to happen
@@ -259,7 +261,7 @@ namespace com.lorvetec.app
             if (view.GetType() == typeof(Android.Widget.FrameLayout))
             {
                 Android.Widget.FrameLayout frameLayout = (Android.Widget.FrameLayout)view;
-                // If the frame has no focused child, the GetType call below throws.
+                // A frame with no focused child gets neither the listeners nor the script.
                 View focusedChild = frameLayout.FocusedChild;
 
                 // Save video related variables
@@ -274,7 +276,7 @@ namespace com.lorvetec.app
 
                 // A native VideoView gets this object as its listener, so OnPrepared hides the
                 // loading view and OnCompletion leaves full screen.
-                if (focusedChild.GetType() == typeof(Android.Widget.VideoView))
+                if (focusedChild?.GetType() == typeof(Android.Widget.VideoView))
                 {
                     // android.widget.VideoView (typically API level <11)
                     Android.Widget.VideoView videoView = (Android.Widget.VideoView)focusedChild;
@@ -284,7 +286,7 @@ namespace com.lorvetec.app
                     videoView.SetOnCompletionListener(this);
                     videoView.SetOnErrorListener(this);
                 }
-                else if (webView != null && webView.Settings.JavaScriptEnabled && focusedChild.GetType() == typeof(Android.Views.SurfaceView))
+                else if (webView != null && webView.Settings.JavaScriptEnabled && focusedChild?.GetType() == typeof(Android.Views.SurfaceView))
                 {
                     // YouTube video detected (typically API level 11+) - Force-play the video
                     string js = "javascript:";
@@ -353,6 +355,10 @@ namespace com.lorvetec.app
         /// <summary>
         /// Provides a loading view when the custom view is being displayed.
         /// </summary>
+        public override View VideoLoadingProgressView
+        {
+            get { return GetVideoLoadingProgressView(); }
+        }
 
         public View GetVideoLoadingProgressView()
         {

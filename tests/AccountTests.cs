@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Tests
@@ -120,6 +121,12 @@ namespace Tests
 
             Assert.StartsWith("SCREEN TeamSettingActivity", Phone.LastScreen(output));
             Assert.Equal("tess.fan@test.example", (string)FacebookUser()?["email"]);
+
+            // The tabs and the login screen opened again before: only the open ones hear the sign-up.
+            output = Run(Phone.NewData(), "back; tap btn_next; tap btn_next; tap btnSettings; item left_drawer 1; back;"
+                + " tap btnSettings; item left_drawer 1; tap btn_create_account; tap login_button");
+            Assert.Single(Regex.Matches(output, "Register Signup finished"));
+            Assert.Single(Regex.Matches(output, "Signup finished handle in Login"));
         }
 
         [Fact]

@@ -64,7 +64,7 @@ namespace Tests
             Assert.Contains("ItemId=news-", details[0]);
             Match tweet = Regex.Match(details[1], "socialId=(.*), url=(.*), ItemId=(tweet-.*)\\}$");
             string name = Regex.Match(output, "ROW list 1: .*userName=\"([^\"]*)\"").Groups[1].Value;
-            Assert.Contains("ANALYTICS: TimelineViews {\"TimelineDetailName\":\"" + name + "\",\"socialId\":\"" + tweet.Groups[1] + "\",\"url\":\"" + tweet.Groups[2] + "\",\"ItemId\":\"" + tweet.Groups[3] + "\"}", ParseLog());
+            Assert.Contains("ANALYTICS: DetailViews {\"TimelineDetailName\":\"" + name + "\",\"socialId\":\"" + tweet.Groups[1] + "\",\"url\":\"" + tweet.Groups[2] + "\",\"ItemId\":\"" + tweet.Groups[3] + "\"}", ParseLog());
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Tests
         [Fact]
         public void HomeListShowsFavouriteNewsWithBylineImagesAndAds()
         {
-            string output = Phone.Run(NoTrial(), "screen; refresh listView; screen", Main);
+            string output = Phone.Run(NoTrial(), "screen; refresh listView; screen; refresh listView; screen", Main);
             string[] s = output.Split("SCREEN ");
 
             Assert.StartsWith("TabGroupActivity/HomeGroupActivity/HomeActivity", s[1]);
@@ -44,6 +44,7 @@ namespace Tests
             Assert.Contains("LIST listView ListView rows=23 ", s[2]);
             Assert.All(new[] { 3, 11, 19 }, n => Assert.Contains($"ROW listView {n}: -=\"Sponsored: Test Ad\"", s[2]));
             Assert.DoesNotMatch("club news #14\"[^\n]*image=", s[2]);
+            Assert.Equal(s[2].Split("END")[0], s[3].Split("END")[0]);
         }
 
         [Fact]
@@ -65,7 +66,7 @@ namespace Tests
         [Fact]
         public void OtherNewsListsTheRestWithTheSameFooter()
         {
-            string[] s = Screens(NoTrial(), "tap btnOtherNews; screen; refresh news_listview; scroll news_listview end; screen; tap btnFavorites; screen", Main);
+            string[] s = Screens(NoTrial(), "tap btnOtherNews; screen; refresh news_listview; refresh news_listview; scroll news_listview end; screen; tap btnFavorites; screen", Main);
             Assert.StartsWith("TabGroupActivity/HomeGroupActivity/NewsActivity", s[1]);
             Assert.Contains("ROW news_listview 0: avatar=[https://img.test.example/src-4.png] title=\"League: club news #42\"", s[1]);
             Assert.Contains("title=\"Green Eagles and Red Lions: interview #31\"", s[1]);
@@ -73,6 +74,11 @@ namespace Tests
             Assert.Contains("ROW news_listview 3: -=\"Sponsored: Test Ad\"", s[2]);
             Assert.Contains("ROW news_listview 12 footer: subscribe_button=\"Subscribe to see more\"", s[2]);
             Assert.StartsWith("TabGroupActivity/HomeGroupActivity/HomeActivity", s[3]);
+
+            // During the trial the end pages on, and again after another refresh.
+            s = Screens(Phone.NewData(), FirstRun + FirstRunEnd + "tap btnOtherNews; refresh news_listview; scroll news_listview end; "
+                + "refresh news_listview; scroll news_listview end; screen");
+            Assert.Contains("title=\"Green Eagles and Red Lions: transfer news #1\"", s[^1]);
         }
 
         [Fact]

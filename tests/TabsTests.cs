@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -27,19 +28,23 @@ namespace Tests
         });
 
         // A list tab: rows (first row, its image's height), featured row 2, three test ads; pull to
-        // refresh then the end loads `older` during the trial; without it the end shows the
-        // subscribe footer. Returns the trial run's screens after `then` (the detail's commands).
+        // refresh then the end loads `older` during the trial, again after a second refresh, with the
+        // ads in their places and each featured row once; without it the end shows the subscribe
+        // footer. Returns the trial run's screens after `then` (the detail's commands).
         static string[] ListTab(string tab, string list, string firstRow, string featured, string older, string then)
         {
-            string output = Phone.Run(Trial.Value, $"tab {tab}; screen; refresh {list}; scroll {list} end; screen; item {list} 0; screen; {then}", Tabs);
+            string output = Phone.Run(Trial.Value, $"tab {tab}; screen; refresh {list}; scroll {list} end; refresh {list}; scroll {list} end; screen; item {list} 0; screen; {then}", Tabs);
             string[] s = output.Split("SCREEN ");
             Assert.Matches($"ROW {list} 0: avatar=\\S+ userName=\"[^\"]+\" time=\"\\d+[dhms]\" {Regex.Escape(firstRow)}\n", s[1]);
             Assert.Equal(3, Regex.Matches(s[1], "-=\"Sponsored: Test Ad\"").Count);
             if (featured != null)
             {
                 Assert.Matches($"ROW {list} 2: .*description=\"{featured}\"", s[1]);
+                Assert.Single(Regex.Matches(s[^1], $"description=\"{featured}\""));
             }
             Assert.Contains(older, s[2]);
+            string[] ads = s.Take(3).Select(screen => string.Join(" ", Regex.Matches(screen, $"ROW {list} (\\d+): -=").Select(m => m.Groups[1].Value))).ToArray();
+            Assert.StartsWith(ads[1], ads[2]);
             Assert.DoesNotContain(" footer:", s[2]);
 
             string free = Phone.Run(NoTrial.Value, $"tab {tab}; scroll {list} end; screen", Tabs);

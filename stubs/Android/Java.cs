@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Java bindings (Java.Lang, Java.IO, Java.Net, Java.Security,
-// Java.Util) and the org.json classes (Org.Json): only the members the app and the other
-// stand-ins call.
+// Java.Util, Java.Interop's Export) and the org.json classes (Org.Json): only the members the app
+// and the other stand-ins call.
 using System;
 using System.Text.Json;
 
@@ -81,6 +81,18 @@ namespace Java.IO
         public string AbsolutePath
         {
             get { return System.IO.Path.GetFullPath(path); }
+        }
+    }
+}
+
+namespace Java.Interop
+{
+    // Exports a managed method to Java under the given name.
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class ExportAttribute : Attribute
+    {
+        public ExportAttribute(string name)
+        {
         }
     }
 }

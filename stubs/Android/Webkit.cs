@@ -21,6 +21,12 @@ namespace Android.Webkit
         public bool LoadWithOverviewMode { get; set; }
     }
 
+    // Marks a method of an object given to AddJavascriptInterface as callable from page script.
+    [System.AttributeUsage(System.AttributeTargets.Method)]
+    public sealed class JavascriptInterfaceAttribute : System.Attribute
+    {
+    }
+
     public class WebViewClient : Java.Lang.Object
     {
         public virtual bool ShouldOverrideUrlLoading(WebView view, string url)
