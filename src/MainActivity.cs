@@ -17,7 +17,7 @@ using Android.Preferences;
 using Android.Provider;
 
 namespace com.lorvetec.app{	    
-    [Android.App.ActivityAttribute(Theme="@style/Theme.Splash", MainLauncher=true, NoHistory=true, ConfigurationChanges=((Android.Content.PM.ConfigChanges)(Android.Content.PM.ConfigChanges.Orientation)), ScreenOrientation=((Android.Content.PM.ScreenOrientation)(Android.Content.PM.ScreenOrientation.Portrait)))]
+    [Activity(Theme = "@style/Theme.Splash", MainLauncher = true, NoHistory = true, ConfigurationChanges = ConfigChanges.Orientation, ScreenOrientation = ScreenOrientation.Portrait)]
 	public class MainActivity : Activity
 	{
         Timer timer;
@@ -50,13 +50,12 @@ namespace com.lorvetec.app{
 
             if (valid)
             {
-                Android.Content.Intent campaignActivity = new Android.Content.Intent(this, typeof(CampainActivity));
-                this.StartActivity(campaignActivity);
+                Intent campaignIntent = new Intent(this, typeof(CampainActivity));
+                this.StartActivity(campaignIntent);
             }
             else
             {
-                TimerCallback tcb = this.Onboarding;
-                timer = new Timer(tcb, null, 5000, 5000);
+                timer = new Timer(Onboarding, null, 5000, 5000);
             }
 		}
 
