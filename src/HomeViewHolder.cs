@@ -39,7 +39,7 @@ namespace com.lorvetec.app
             {
                 if (news.pic_w >= 200)
                 {
-                    double resizeRatio = (double)imageWidth / (double)news.pic_w;
+                    double resizeRatio = (double)imageWidth / news.pic_w;
                     int newHeigth = (int)(news.pic_h * resizeRatio);
                     image.LayoutParameters.Height = newHeigth;
                 }

@@ -114,7 +114,7 @@ namespace com.lorvetec.app
                 else
                 {
                     Intent intent = new Intent(this, typeof(SubscribeActivity));
-                    ((Activity)parent.parent).StartActivityForResult(intent, TabGroupActivity.ACTIVITY_SUBSCRIBE);
+                    parent.parent.StartActivityForResult(intent, TabGroupActivity.ACTIVITY_SUBSCRIBE);
                 }
             };
 

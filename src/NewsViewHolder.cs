@@ -33,7 +33,7 @@ namespace com.lorvetec.app
             if (!string.IsNullOrEmpty(news.image))
             {
                 image.Visibility = ViewStates.Visible;
-                double resizeRatio = (double)imageWidth / (double)news.pic_w;
+                double resizeRatio = (double)imageWidth / news.pic_w;
                 int newHeigth = (int)(news.pic_h * resizeRatio);
                 image.LayoutParameters.Height = newHeigth;
                 Com.Bumptech.Glide.Glide.With(context).Load(news.image).Into(image);

@@ -20,9 +20,9 @@ namespace com.lorvetec.app
 				int width = MeasureSpec.GetSize (widthMeasureSpec);
 				int height = MeasureSpec.GetSize (heightMeasureSpec);
 				if(width >= height){
-					width = (int)(Math.Ceiling((float) height * (float) d.IntrinsicWidth / d.IntrinsicHeight));
+					width = (int)(Math.Ceiling((float) height * d.IntrinsicWidth / d.IntrinsicHeight));
 				}else{
-					height = (int)(Math.Ceiling((float) width * (float) d.IntrinsicHeight / d.IntrinsicWidth));
+					height = (int)(Math.Ceiling((float) width * d.IntrinsicHeight / d.IntrinsicWidth));
 				}
 				SetMeasuredDimension (width, height);
 			} else {

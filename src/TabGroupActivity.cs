@@ -767,13 +767,13 @@ namespace com.lorvetec.app
         {
             base.OnActivityResult(requestCode, resultCode, data);
             // Any result other than Ok leaves FILTER, GROUP and SUBSCRIBE unchanged.
-            if(requestCode == ACTIVITY_GROUP && (int)resultCode == (int)Result.Ok)
+            if(requestCode == ACTIVITY_GROUP && resultCode == Result.Ok)
 			{
 				FILTER = data.GetStringExtra("filter");
 				GROUP = data.GetStringExtra("group");
                 System.Console.WriteLine("FILTER: " + FILTER);
 			}
-            if(requestCode == ACTIVITY_SUBSCRIBE && (int)resultCode == (int)Result.Ok)
+            if(requestCode == ACTIVITY_SUBSCRIBE && resultCode == Result.Ok)
 			{
                 SUBSCRIBE = data.GetStringExtra("subscribe");
 			}

@@ -129,7 +129,7 @@ namespace com.lorvetec.app
                 // not to the fetched list.
                 for (int i = 0; i < settingsList.Count; i++)
                 {
-                    SocialObject socialObj = (SocialObject)settingsList[i];
+                    SocialObject socialObj = settingsList[i];
                     settings.Add(socialObj);
                 }
 

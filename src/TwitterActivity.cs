@@ -83,7 +83,7 @@ namespace com.lorvetec.app
 
 			listView = FindViewById<ListView>(Resource.Id.list);
 
-			View loadMoreView = (ViewGroup)LayoutInflater.Inflate(Resource.Layout.item_more, listView, false);
+			View loadMoreView = LayoutInflater.Inflate(Resource.Layout.item_more, listView, false);
 			listView.AddFooterView(loadMoreView);
 
 			adapter = new TwitterAdapter(this, TabGroupActivity.twitters);
@@ -110,7 +110,7 @@ namespace com.lorvetec.app
 				else
 				{
 					Intent myIntent = new Intent(this, typeof(SubscribeActivity));
-					((Activity)this.parent.parent).StartActivityForResult(myIntent, TabGroupActivity.ACTIVITY_SUBSCRIBE);
+					this.parent.parent.StartActivityForResult(myIntent, TabGroupActivity.ACTIVITY_SUBSCRIBE);
 				}
 			};
 
@@ -238,7 +238,7 @@ namespace com.lorvetec.app
 			if (!TabGroupActivity.isUnlimited() && TabGroupActivity.twitters.Count > 0){
 				if (!this.subscribeAdded) {
 					this.subscribeAdded = true;
-					View loadMoreView = (ViewGroup)LayoutInflater.Inflate(Resource.Layout.item_subscribe, listView, false);
+					View loadMoreView = LayoutInflater.Inflate(Resource.Layout.item_subscribe, listView, false);
 					loadMoreView.FindViewById<Button>(Resource.Id.subscribeButton).Click += (object sender, EventArgs e) =>
 					{
 						Intent myIntent = new Intent(this, typeof(SubscribeActivity));
