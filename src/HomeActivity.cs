@@ -63,9 +63,7 @@ namespace com.lorvetec.app
                 {
 
 
-                    NativeAd ad1 = (NativeAd)ad;
-
-                    ad1.SetAdListener(this);
+                    ((NativeAd)ad).SetAdListener(this);
                     int index = adIndexes[0];
                     adIndexes.RemoveAt(0);
 

@@ -121,8 +121,7 @@ namespace com.lorvetec.app
             holder.image.Tag = socialObject.id;
             holder.container.Tag = holder.image;
 
-            string temp = WebUtility.HtmlDecode(socialObject.name);
-            holder.title.Text = temp;
+            holder.title.Text = WebUtility.HtmlDecode(socialObject.name);
 
             holder.id = socialObject.id;
 

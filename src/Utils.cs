@@ -26,13 +26,11 @@ namespace com.lorvetec.app
 
 		public static int ConvertPixelsToDp(Activity activity, float pixelValue)
 		{
-			var dp = (int)((pixelValue) / activity.ApplicationContext.Resources.DisplayMetrics.Density);
-			return dp;
+			return (int)(pixelValue / activity.ApplicationContext.Resources.DisplayMetrics.Density);
 		}
 
 		public static int ConvertDpToPixels(Activity activity, float dpValue) {
-			var pixel = (int)((dpValue) * activity.ApplicationContext.Resources.DisplayMetrics.Density);
-			return pixel;
+			return (int)(dpValue * activity.ApplicationContext.Resources.DisplayMetrics.Density);
 		}
 
 		public static bool IsInternetConnected(Activity activity)
