@@ -118,8 +118,8 @@ namespace com.lorvetec.app
 				logger.LogEvent(EventAppOpened);
 
                 // The context must be the App object itself, not an Activity, or this cast throws.
-                var activity = (App)context;
-                mTracker = activity.DefaultTracker;
+                var app = (App)context;
+                mTracker = app.DefaultTracker;
                 mTracker.Send(new HitBuilders.EventBuilder()
 					.SetCategory(EventAppOpened)
 					.SetAction(MetaDataSessionStartTime)
@@ -147,8 +147,8 @@ namespace com.lorvetec.app
             p.PutString(EventNameDuration, minutesDurationString);
             logger.LogEvent(EventNameSessionEnded, p);
 
-            var activity = (App)context;
-            mTracker = activity.DefaultTracker;
+            var app = (App)context;
+            mTracker = app.DefaultTracker;
             mTracker.Send(new HitBuilders.EventBuilder()
 										.SetCategory(EventNameSessionEnded)
 										.SetAction(EventNameDuration)
@@ -173,8 +173,8 @@ namespace com.lorvetec.app
             logger.LogEvent(EventVisitedTimeline, p);
 
             // Going through ApplicationContext lets any Activity be passed in.
-            var activity = (App)context.ApplicationContext;
-            mTracker = activity.DefaultTracker;
+            var app = (App)context.ApplicationContext;
+            mTracker = app.DefaultTracker;
             mTracker.Send(new HitBuilders.EventBuilder()
 							.SetCategory(EventVisitedTimeline)
 							.SetAction(MetaDataTimelineName)
@@ -198,8 +198,8 @@ namespace com.lorvetec.app
             logger.LogEvent(EventVisitedDetail, p);
 
 
-            var activity = (App)context.ApplicationContext;
-            mTracker = activity.DefaultTracker;
+            var app = (App)context.ApplicationContext;
+            mTracker = app.DefaultTracker;
             // The Google event carries only a category, with an empty action and no label.
             mTracker.Send(new HitBuilders.EventBuilder()
 							.SetCategory(EventVisitedDetail)

@@ -43,9 +43,9 @@ namespace com.lorvetec.app
         public void bind(LorveTec.Core.News news, Activity activity)
         {
             var htmlTitle = WebUtility.HtmlDecode(news.title);
-            var htmlObj = WebUtility.HtmlDecode(news.description);
+            var htmlDescription = WebUtility.HtmlDecode(news.description);
             title.Text = htmlTitle;
-            description.Text = htmlObj;
+            description.Text = htmlDescription;
 
             // The byline is the relative time from TimestampHelper, then " by " and the author,
             // decoded as one string.

@@ -124,11 +124,11 @@ namespace com.lorvetec.app
 
 					//-- Load more logic --//
 					visibleThreshold = e.VisibleItemCount;
-					int firstVisibleItem = e.FirstVisibleItem + visibleThreshold;
+					int lastInScreen = e.FirstVisibleItem + visibleThreshold;
 
-					if (firstVisibleItem >= e.TotalItemCount && !isLoading && listView.GetChildAt(listView.ChildCount - 1) != null && listView.GetChildAt(listView.ChildCount - 1).Bottom <= listView.Height) {
-						if (preLast != firstVisibleItem) { //to avoid multiple calls for last item
-							preLast = firstVisibleItem;
+					if (lastInScreen >= e.TotalItemCount && !isLoading && listView.GetChildAt(listView.ChildCount - 1) != null && listView.GetChildAt(listView.ChildCount - 1).Bottom <= listView.Height) {
+						if (preLast != lastInScreen) { //to avoid multiple calls for last item
+							preLast = lastInScreen;
 							isLoading = true;
 							LoadMore ();	
 						}
@@ -177,8 +177,8 @@ namespace com.lorvetec.app
 
 				TabGroupActivity.ShowProgressDialog ();
 
-				string promotion = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
-				var instagramFetched = await Services.FetchInstagram (Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, promotion, TabGroupActivity.FILTER);
+				string subjectGroup = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+				var instagramFetched = await Services.FetchInstagram (Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER);
 				isLoading = false;
 				TabGroupActivity.instagrams.Clear ();
 				TabGroupActivity.instagrams.AddRange (instagramFetched);
@@ -240,8 +240,8 @@ namespace com.lorvetec.app
 
 						TabGroupActivity.ShowProgressDialog ();
 
-						string promotion = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
-						var instagramFetched = await Services.FetchInstagram (Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, promotion, TabGroupActivity.FILTER, beforeId, false);
+						string subjectGroup = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+						var instagramFetched = await Services.FetchInstagram (Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER, beforeId, false);
 						TabGroupActivity.instagrams.AddRange (instagramFetched);
 
 						createAndLoadNativeAds ();

@@ -305,15 +305,15 @@ namespace com.lorvetec.app
 		{
 			if (Constants.ENABLE_HOME_MENU) 
 			{
-				Intent intentSetting = new Intent (this, typeof(TeamSettingActivity));
-				intentSetting.AddFlags(ActivityFlags.ClearTop);
-				StartActivity(intentSetting);
+				Intent intentTeamSetting = new Intent (this, typeof(TeamSettingActivity));
+				intentTeamSetting.AddFlags(ActivityFlags.ClearTop);
+				StartActivity(intentTeamSetting);
 			}
 			else 
 			{
-				Intent intentTeamSetting = new Intent (this, typeof(SettingActivity));
-				intentTeamSetting.AddFlags(ActivityFlags.ClearTop);
-				StartActivity(intentTeamSetting);
+				Intent intentSetting = new Intent (this, typeof(SettingActivity));
+				intentSetting.AddFlags(ActivityFlags.ClearTop);
+				StartActivity(intentSetting);
 			}
 		}
 

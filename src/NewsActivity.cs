@@ -101,9 +101,9 @@ namespace com.lorvetec.app
                 {
                     string link = ((News)TabGroupActivity.news[position]).external_link;
                     string title = ((News)TabGroupActivity.news[position]).title;
-                    string id = ((News)TabGroupActivity.news[position]).socialobject_id;
-                    string idf = ((News)TabGroupActivity.news[position]).identifier;
-                    await DRALARIAAnalytics.Instance.DetailTimeline(this, title, id, link, idf);
+                    string socialId = ((News)TabGroupActivity.news[position]).socialobject_id;
+                    string identifier = ((News)TabGroupActivity.news[position]).identifier;
+                    await DRALARIAAnalytics.Instance.DetailTimeline(this, title, socialId, link, identifier);
                     Intent intent = new Intent(this, typeof(NewsDetailActivity));
                     intent.PutExtra("link", link);
                     intent.PutExtra("title", title);
@@ -202,15 +202,15 @@ namespace com.lorvetec.app
         {
             if (Utils.IsInternetConnected(this))
             {
-                string id = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+                string subjectGroup = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
                 if (Constants.ENABLE_HOME_MENU)
                 {
                     if (Utils.GetFavoriteTeamName() != null)
                     {
-                        id = Constants.FEED_SUBJECT + "-" + Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
+                        subjectGroup = Constants.FEED_SUBJECT + "-" + Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
                     }
                 }
-                List<News> news = await Services.FetchNews(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, id, TabGroupActivity.FILTER, null, true, "20");
+                List<News> news = await Services.FetchNews(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER, null, true, "20");
                 TabGroupActivity.newsAll.Clear();
                 TabGroupActivity.news.Clear();
                 TabGroupActivity.newsAll.AddRange(news);
@@ -280,15 +280,15 @@ namespace com.lorvetec.app
                     }
                     loadedBeforeId = beforeId;
                     TabGroupActivity.ShowProgressDialog();
-                    string id = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+                    string subjectGroup = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
                     if (Constants.ENABLE_HOME_MENU)
                     {
                         if (Utils.GetFavoriteTeamName() != null)
                         {
-                            id = Constants.FEED_SUBJECT + "-" + Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
+                            subjectGroup = Constants.FEED_SUBJECT + "-" + Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
                         }
                     }
-                    List<News> news = await Services.FetchNews(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, id, TabGroupActivity.FILTER, beforeId, false, "20");
+                    List<News> news = await Services.FetchNews(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER, beforeId, false, "20");
                     TabGroupActivity.newsAll.AddRange(news);
                     int count = 0;
                     for (int i = 0; i < news.Count; i++)

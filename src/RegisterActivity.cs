@@ -298,8 +298,8 @@ namespace com.lorvetec.app
 				var parameters = new Bundle();
 				parameters.PutString("fields", "id,name,age_range,email,first_name,last_name");
 
-				var request = new GraphCallback();
-				request.RequestCompleted += async (sender, e) =>
+				var graphCallback = new GraphCallback();
+				graphCallback.RequestCompleted += async (sender, e) =>
 				{
 					System.Console.WriteLine("Getting age Range from Facebook");
 					GraphResponse response = e.Response;
@@ -347,7 +347,7 @@ namespace com.lorvetec.app
 					}
 				};
 
-				GraphRequest graphRequest = new GraphRequest(AccessToken.CurrentAccessToken, "/me", parameters, Xamarin.Facebook.HttpMethod.Get, request);
+				GraphRequest graphRequest = new GraphRequest(AccessToken.CurrentAccessToken, "/me", parameters, Xamarin.Facebook.HttpMethod.Get, graphCallback);
 				graphRequest.ExecuteAsync();
 			}
 		}
@@ -364,9 +364,9 @@ namespace com.lorvetec.app
         {
             if (id == DATE_PICKER_DIALOG)
             {
-                var minDate = (long)DateTime.UtcNow.AddYears(-14).Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
+                var maxDate = (long)DateTime.UtcNow.AddYears(-14).Subtract(new DateTime(1970, 1, 1)).TotalMilliseconds;
                 var dialog = new DatePickerDialog(this, HandleDateSet, DateTime.Now.Year - 18, 1, 1);
-                dialog.DatePicker.MaxDate = minDate;
+                dialog.DatePicker.MaxDate = maxDate;
                 return dialog;
             }
             return null;

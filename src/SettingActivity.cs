@@ -79,11 +79,11 @@ namespace com.lorvetec.app
 			{
 				ShowProgressDialog();
 
-				List<SocialObject> aux = await LorveTec.Core.Services.FetchSocialObject(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, Constants.SETTINGS_API_CALL);
+				List<SocialObject> socialObjects = await LorveTec.Core.Services.FetchSocialObject(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this), Constants.FEED_SUBJECT, Constants.SETTINGS_API_CALL);
 
-				foreach (SocialObject news in aux)
+				foreach (SocialObject socialObject in socialObjects)
 				{
-					settings.Add(news);
+					settings.Add(socialObject);
 				}
 
 				adapter.NotifyDataSetChanged();

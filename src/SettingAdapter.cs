@@ -153,23 +153,23 @@ namespace com.lorvetec.app
 			Utils.SetWhiteList(whiteList);
 			TabGroupActivity.whiteListChanged = true;
 
-			HashSet<string> lista = new HashSet<string>();
+			HashSet<string> storedWhiteList = new HashSet<string>();
 			if (lastWhiteListItem != null)
 			{
-				List<string> aux = new List<string>();
-				aux.Add(lastWhiteListItem);
-				Utils.SetWhiteList(aux);
-				lista.Add(lastWhiteListItem);
+				List<string> lastItemOnly = new List<string>();
+				lastItemOnly.Add(lastWhiteListItem);
+				Utils.SetWhiteList(lastItemOnly);
+				storedWhiteList.Add(lastWhiteListItem);
 			}
 			else
 			{
 				foreach (string id in whiteList)
 				{
-					lista.Add(id);
+					storedWhiteList.Add(id);
 				}
 			}
 
-			editor.PutStringSet("whiteList", lista);
+			editor.PutStringSet("whiteList", storedWhiteList);
 			editor.Apply();
 			
 		}

@@ -217,7 +217,7 @@ namespace com.lorvetec.app
             Button btn_settings = FindViewById<Button>(Resource.Id.btnSettings);
             Button btn_group = FindViewById<Button>(Resource.Id.imageGroup);
             segmentControls = FindViewById<LinearLayout>(Resource.Id.layout_left_buttons);
-            LinearLayout btnSettings = FindViewById<LinearLayout>(Resource.Id.btnSettingsLayout);
+            LinearLayout btnSettingsLayout = FindViewById<LinearLayout>(Resource.Id.btnSettingsLayout);
             LinearLayout btnGroupLayout = FindViewById<LinearLayout>(Resource.Id.btnGroupLayout);
 
             // Each button and its surrounding layout open the same drawer, so the whole area
@@ -226,7 +226,7 @@ namespace com.lorvetec.app
             {
                 ShowSettingMenu(btn_settings);
             };
-            btnSettings.Click += (object sender, EventArgs e) =>
+            btnSettingsLayout.Click += (object sender, EventArgs e) =>
                {
                    ShowSettingMenu(btn_settings);
                };

@@ -65,8 +65,8 @@ namespace com.lorvetec.app
             progressDialog.SetMessage("Loading...");
             progressDialog.SetCancelable(false);
 
-            TextView title_text_view = FindViewById<TextView>(Resource.Id.drag_instruction);
-            title_text_view.Text = GetString(Resource.String.choose_deafult_team1);
+            TextView dragInstruction = FindViewById<TextView>(Resource.Id.drag_instruction);
+            dragInstruction.Text = GetString(Resource.String.choose_deafult_team1);
 
             listView = FindViewById<ListView>(Resource.Id.team_setting_list_view);
 

@@ -192,12 +192,12 @@ namespace com.lorvetec.app
 			if (Utils.IsInternetConnected(this))
 			{
 				TabGroupActivity.ShowProgressDialog();
-				string apiCall = TabGroupActivity.GROUP==null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+				string subjectGroup = TabGroupActivity.GROUP==null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
 				if (Constants.ENABLE_HOME_MENU && Utils.GetFavoriteTeamName()!=null) {
-					apiCall= Constants.FEED_SUBJECT+"-"+Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
+					subjectGroup= Constants.FEED_SUBJECT+"-"+Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
 				}
 				List<LorveTec.Core.Tweet> tweets = await Services.FetchTwiter(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this),
-				Constants.FEED_SUBJECT, apiCall, TabGroupActivity.FILTER, null, true);
+				Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER, null, true);
 
 				TabGroupActivity.twitters.Clear();
 				TabGroupActivity.twitters.AddRange(tweets);
@@ -238,13 +238,13 @@ namespace com.lorvetec.app
 			if (!TabGroupActivity.isUnlimited() && TabGroupActivity.twitters.Count > 0){
 				if (!this.subscribeAdded) {
 					this.subscribeAdded = true;
-					View loadMoreView = LayoutInflater.Inflate(Resource.Layout.item_subscribe, listView, false);
-					loadMoreView.FindViewById<Button>(Resource.Id.subscribeButton).Click += (object sender, EventArgs e) =>
+					View subscribeView = LayoutInflater.Inflate(Resource.Layout.item_subscribe, listView, false);
+					subscribeView.FindViewById<Button>(Resource.Id.subscribeButton).Click += (object sender, EventArgs e) =>
 					{
 						Intent myIntent = new Intent(this, typeof(SubscribeActivity));
 						this.StartActivity(myIntent);
 					};
-					listView.AddFooterView(loadMoreView);
+					listView.AddFooterView(subscribeView);
 				}
 				TabGroupActivity.CloseProgressDialog();
 				return;
@@ -261,12 +261,12 @@ namespace com.lorvetec.app
 					}
 					this.loadedBeforeId = beforeId;
 					TabGroupActivity.ShowProgressDialog();
-					string apiCall = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
+					string subjectGroup = TabGroupActivity.GROUP == null ? Constants.STARTUP_API_CALL : TabGroupActivity.GROUP;
 					if (Constants.ENABLE_HOME_MENU && Utils.GetFavoriteTeamName()!=null) {
-						apiCall= Constants.FEED_SUBJECT+"-"+Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
+						subjectGroup= Constants.FEED_SUBJECT+"-"+Utils.GetFavoriteTeamName().Replace(" ", "-").ToLower();
 					}
 					List<LorveTec.Core.Tweet> tweets = await Services.FetchTwiter(Constants.FEED_URL, Constants.FEED_API_KEY, Utils.GetUserAgent(this),
-					Constants.FEED_SUBJECT, apiCall, TabGroupActivity.FILTER, beforeId, false);
+					Constants.FEED_SUBJECT, subjectGroup, TabGroupActivity.FILTER, beforeId, false);
 					TabGroupActivity.twitters.AddRange(tweets);
 
 					createAndLoadNativeAds();

@@ -60,8 +60,8 @@ namespace com.lorvetec.app
 			index--;
 			String id = _idList[index];
 
-			Intent intentt = manager.GetActivity(id).Intent;
-			Window window = manager.StartActivity(id, intentt);
+			Intent intent = manager.GetActivity(id).Intent;
+			Window window = manager.StartActivity(id, intent);
 			SetContentView(window.DecorView);
 		}
 

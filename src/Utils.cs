@@ -103,9 +103,9 @@ namespace com.lorvetec.app
 
 				string OsVersion = Build.VERSION.Release;
 
-				string Brand =  Build.Model;
+				string Model =  Build.Model;
 
-				User_Agent =  string.Format ("{0}/{1}#{2} (Android {3}; {4})", AppName, VersionName, VersionCode, OsVersion, Brand);
+				User_Agent =  string.Format ("{0}/{1}#{2} (Android {3}; {4})", AppName, VersionName, VersionCode, OsVersion, Model);
 
 				return User_Agent;
 			} catch (Exception e) {
