@@ -469,7 +469,7 @@ namespace com.lorvetec.app
 
                 // Entry 0 becomes "Logout" for a logged-in user; OnItemClick accepts either title
                 // for it.
-                if (ParseUser.CurrentUser != null && i == 0)
+                if (ParseUser.CurrentUser != null && i == Navigator.LOGIN)
                 {
                     leftDrawerItems.Add(new NavDrawerItem("Logout", icons.GetResourceId(i, -1)));
                 }
@@ -891,7 +891,7 @@ namespace com.lorvetec.app
                 var selected = leftDrawerItems[position - 1];
 
                 // Titles are matched instead of positions because loadLeftDrawer may skip entries.
-                if (selected.Title.Equals(menus[0]) || selected.Title.Equals("Logout"))
+                if (selected.Title.Equals(menus[Navigator.LOGIN]) || selected.Title.Equals("Logout"))
                 {
                     if (ParseUser.CurrentUser == null)
                     {
