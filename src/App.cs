@@ -53,7 +53,6 @@ namespace com.lorvetec.app
         {
             base.OnCreate();
 
-            #region parseAndFBSetupoldandnew
             ParseClient.Initialize(new ParseClient.Configuration
             {
                
@@ -71,7 +70,6 @@ namespace com.lorvetec.app
             SetFavoriteTeam();
 
             AppEventsLogger.ActivateApp(this, Constants.FACEBOOK_APP_ID);
-            #endregion
         }
 
         public override async void OnTerminate()

@@ -55,8 +55,6 @@ namespace com.lorvetec.app
 
         public void OnAdLoaded(IAd ad)
         {
-
-            #region newFeaturesHomeFeature
             if (!TabGroupActivity.IsPurchaseValid())
             {
                 try
@@ -78,7 +76,6 @@ namespace com.lorvetec.app
                 }
               
             }
-            #endregion
         }
 
         public void OnError(IAd iAd, AdError adError)
@@ -488,7 +485,6 @@ namespace com.lorvetec.app
 
         #endregion
 
-        #region nativeAdMethodsNew
         private void createAndLoadNativeAds()
         {
             if (TabGroupActivity.IsPurchaseValid())
@@ -510,7 +506,5 @@ namespace com.lorvetec.app
                 }
             }
         }
-
-        #endregion
     }
 }
